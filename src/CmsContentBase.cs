@@ -33,7 +33,7 @@ namespace Telerik.Cms.Engine.Data
 		{
 			get
 			{
-				return ((DefaultProvider)ContentProvider).GetContentUrl(this);
+				return ((DefaultProvider)ContentProvider).GetContentUrlWithExtension(this);
 			}
 		}
 

@@ -264,7 +264,7 @@ namespace Telerik.Cms.Engine.Data {
 			// then is the provider, cache, state and transaction context restored.
 			OdbClassHelper.BeginLoadClass(this, serInfo);
 			this.nn_LoadDSData(serInfo);
-			return OdbClassHelper.EndLoadClass(this, serInfo, out this.nn_state, out this.nn_transaction, out this.nn_provider, out this.nn_cache);
+			return OdbClassHelper.EndLoadClass(this, serInfo, ref this.nn_state, ref this.nn_transaction, ref this.nn_provider, ref this.nn_cache);
 		}
 
 		/// <summary>
@@ -331,12 +331,12 @@ namespace Telerik.Cms.Engine.Data {
 		public virtual void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache) 
 		{
 			this.nn_committed();
-			OdbClassHelper.CreateClass(this, tran, provider, cache, out this.nn_state, out this.nn_provider, out this.nn_cache);
+			OdbClassHelper.CreateClass(this, tran, provider, cache, ref this.nn_state, ref this.nn_provider, ref this.nn_cache);
 		}
 
 		void IOdbClass.Undelete() 
 		{
-			OdbClassHelper.UndeleteClass(this, out this.nn_state);
+			OdbClassHelper.UndeleteClass(this, ref this.nn_state);
 		}
 
 		#endregion
@@ -346,7 +346,7 @@ namespace Telerik.Cms.Engine.Data {
 
 		void IOdbView.Attach(OdbDataProvider provider, ObDataCache cache) 
 		{
-			OdbClassHelper.AttachProvider(this, provider, cache, out this.nn_state, out this.nn_provider, out this.nn_cache);
+			OdbClassHelper.AttachProvider(this, provider, cache, ref this.nn_state, ref this.nn_provider, ref this.nn_cache);
 		}
 
  
@@ -358,7 +358,7 @@ namespace Telerik.Cms.Engine.Data {
 		public virtual void Delete() 
 		{
 			this.nn_DeleteObject();
-			OdbClassHelper.DeleteClass(this, out this.nn_state);
+			OdbClassHelper.DeleteClass(this, ref this.nn_state);
 		}
 
 		protected virtual void nn_DeleteObject() 
@@ -383,14 +383,14 @@ namespace Telerik.Cms.Engine.Data {
 
 		void IOdbClass.Join(Transaction tran) 
 		{
-			OdbClassHelper.JoinTransaction(this, tran, out this.nn_transaction, out this.nn_state);
+			OdbClassHelper.JoinTransaction(this, tran, ref this.nn_transaction, ref this.nn_state);
 		}
 
 		void IOdbClass.Leave(Transaction tran, bool undo) 
 		{
 			// The helper updates the transaction and state first, and only then are the fields
 			// restored or re-baselined.
-			OdbClassHelper.LeaveTransaction(this, tran, undo, out this.nn_transaction, out this.nn_state);
+			OdbClassHelper.LeaveTransaction(this, tran, undo, ref this.nn_transaction, ref this.nn_state);
 			if (undo) 
 			{
 				this.nn_undo();

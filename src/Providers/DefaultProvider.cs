@@ -2206,7 +2206,7 @@ namespace Telerik.Cms.Engine.Data.Providers
 
             lock (this)
             {
-                Comments.Comment comment = new Comment();
+                Comment comment = new Comment();
                 Transaction tran = new Transaction();
 
                 comment.Parent = casted;
@@ -2264,7 +2264,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                 return null;
             }
 
-            Comments.Comment comment = new Comment();
+            Comment comment = new Comment();
             comment.ID = ID;
             comment.Application = this.Application;
             comment = comment.LoadByPrimaryKey(this.odbProvider, ObDataCache.Current) as Comment;
@@ -2310,7 +2310,7 @@ namespace Telerik.Cms.Engine.Data.Providers
             unreadComments = 0;
             IList query = this.GetComments(itemId, showVisible, sortExp);
             // A comment counts as unread when none of its read records belongs to userName.
-            foreach (Comments.Comment c in query)
+            foreach (Comment c in query)
             {
                 bool exists = false;
                 foreach (ReadComment r in c.ReadStatus)
@@ -2764,7 +2764,7 @@ namespace Telerik.Cms.Engine.Data.Providers
             // The read record is looked up by (comment, user). If none exists, the next line
             // throws NullReferenceException.
             newComment = newComment.LoadByPrimaryKey(this.odbProvider, ObDataCache.Current) as ReadComment;
-            Transaction t = newComment.CurrentTransaction;
+            Transaction t = ((IOdbClass)newComment).CurrentTransaction;
             if (t == null)
             {
                 t = new Transaction();
@@ -2789,7 +2789,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                 newComment.User = userName;
                 // This lookup passes no provider or cache, unlike the single-comment overload.
                 newComment = newComment.LoadByPrimaryKey() as ReadComment;
-                Transaction t = newComment.CurrentTransaction;
+                Transaction t = ((IOdbClass)newComment).CurrentTransaction;
                 if (t != null)
                 {
                     t.Leave(newComment);

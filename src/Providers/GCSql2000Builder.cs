@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.DataProviders;
+using OdbClassManager = Nolics.ORMapper.Base.OdbClassManager;
 
 namespace Telerik.Cms.Engine.Data.Providers
 {

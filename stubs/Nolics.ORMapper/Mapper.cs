@@ -1,0 +1,691 @@
+// Replacement of the object mapper (a stand-in written from its callers in src/): object life cycle,
+// transactions, keys, links, relations, value conversions, schema upgrade and the data providers,
+// over MySqlConnector against MariaDB (sql_mode=MSSQL). Queries and statement builders are in Query.cs,
+// the class model in ClassModel.cs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using MySqlConnector;
+using Nolics.ORMapper.Base.OdbClassManager;
+using Nolics.ORMapper.DataProviders;
+
+namespace Nolics.ORMapper.Base
+{
+    // Created is the state a new object is in until its commit, the same as New: the callers test
+    // New while it is being created (EditingObject, the command names) and Created while its commit
+    // verifies it (ContentVersion.VerifyObject).
+    public enum OdbObjectStates { Transient = 0, New = 1, Created = New, Unchanged, Deleted }
+
+    public interface IOdbView
+    {
+        OdbDataProvider Provider { get; }
+        ObDataCache Cache { get; }
+        IOdbView LoadDSData(OdbSerializationLoad serInfo);
+        void LoadedDSData(GroupLoader loader);
+        void SaveDSData(OdbSerializationSave serInfo);
+        void Attach(OdbDataProvider provider, ObDataCache cache);
+    }
+
+    public interface IOdbClass : IOdbView
+    {
+        OdbObjectStates CurrentState { get; }
+        Transaction CurrentTransaction { get; }
+        ObKey GetPrimaryKey();
+        void Undelete();
+        void BeginCommit();
+        void Join(Transaction tran);
+        void Leave(Transaction tran, bool undo);
+        ObKey GetForeignKey(int index);
+        ObKey GetForeignKey(Type keyType);
+        void Delete();
+        void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache);
+    }
+
+    public interface IOdbEventCreate { void CreateObject(OdbDataProvider provider); }
+    public interface IOdbEventDelete { void DeleteObject(); }
+    public interface IOdbEventEdit { void EditObject(); void EditingObject(Transaction transaction); }
+    public interface IOdbEventVerify { void VerifyObject(); }
+
+    public class OdbDataProvider
+    {
+        internal static readonly List<Type> Registered = new List<Type>();
+        static readonly List<Assembly> assemblies = new List<Assembly>();
+        internal static OdbDataProvider Default;
+
+        public OdbDataProvider() { Default = this; }
+        public string Name { get; set; }
+
+        public static void RegisterAssembly(Assembly asm)
+        {
+            lock (Registered)
+            {
+                if (assemblies.Contains(asm)) return;
+                assemblies.Add(asm);
+                Registered.AddRange(asm.GetTypes().Where(t => Attribute.IsDefined(t, typeof(NObjectAttribute))));
+            }
+        }
+
+        internal static IEnumerable<string> SchemaScripts()
+        {
+            foreach (Assembly asm in assemblies.ToArray())
+                foreach (string res in asm.GetManifestResourceNames().Where(n => n.EndsWith(".sql")).OrderBy(n => n))
+                    using (StreamReader r = new StreamReader(asm.GetManifestResourceStream(res)))
+                        foreach (string s in Regex.Split(r.ReadToEnd(), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                            if (s.Trim().Length > 0) yield return s;
+        }
+
+        public virtual void Upgrade() { }
+    }
+
+    public class ObDataCache { public static ObDataCache Current { get; } = new ObDataCache(); }
+
+    public class GroupLoader
+    {
+        internal readonly string Group;
+        internal GroupLoader(string group) { Group = group; }
+    }
+
+    public class OdbSerializationLoad
+    {
+        readonly IDictionary<string, object> values;
+        internal readonly OdbDataProvider Provider;
+        internal readonly ObDataCache Cache;
+        internal OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider provider, ObDataCache cache)
+        {
+            this.values = values; Provider = provider; Cache = cache;
+        }
+        // The stored value serves as both the current and the original value.
+        public object GetValue(string name, bool original)
+        {
+            object v;
+            return values.TryGetValue(name, out v) && !(v is DBNull) ? v : null;
+        }
+    }
+
+    public class OdbSerializationSave
+    {
+        internal readonly Dictionary<string, object[]> Values = new Dictionary<string, object[]>(StringComparer.OrdinalIgnoreCase);
+        internal readonly List<string> Names = new List<string>();
+        public void SetValue(string name, IOdbView obj, object value, object originalValue, Type type)
+        {
+            if (!Values.ContainsKey(name)) Names.Add(name);
+            Values[name] = new[] { value, originalValue };
+        }
+
+        internal static object ToDb(object v, ColumnInfo col)
+        {
+            if (v == null || v is DBNull) return DBNull.Value;
+            if (v is Enum) return Convert.ToInt32(v);
+            if (v is Guid) return ((Guid)v).ToString("D");
+            if (v is bool) return (bool)v ? 1 : 0;
+            return v;
+        }
+    }
+
+    public class OdbQuerySerialization
+    {
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        public void SetValue(string name, object query, object value, object originalValue, Type type) { Values[name] = value; }
+    }
+
+    public class Transaction : IEnumerable
+    {
+        internal readonly List<IOdbClass> Objects = new List<IOdbClass>();
+        internal bool Committing;
+        bool rolledBack;
+
+        public event EventHandler BeginCommit;
+        public event EventHandler EndCommit;
+
+        public void Create(IOdbClass obj, OdbDataProvider provider)
+        {
+            if (obj.CurrentTransaction != this) obj.Create(this, provider, ObDataCache.Current);
+        }
+        public void Join(IOdbClass obj) { obj.Join(this); }
+        public void Leave(IOdbClass obj) { obj.Leave(this, false); }
+
+        public void Delete(IOdbClass obj)
+        {
+            if (obj.CurrentTransaction != this) obj.Join(this);
+            if (obj.CurrentState != OdbObjectStates.Deleted) obj.Delete();
+        }
+
+        public void Commit()
+        {
+            rolledBack = false;
+            BeginCommit?.Invoke(this, EventArgs.Empty);
+            // A BeginCommit handler that rolled the transaction back ends the commit.
+            if (rolledBack) { BeginCommit = null; EndCommit = null; return; }
+            // Every object is verified before anything is written; verifying may enlist more objects.
+            for (int i = 0; i < Objects.Count; i++) Objects[i].BeginCommit();
+            Write();
+            Committing = true;
+            try { foreach (IOdbClass o in Objects.ToArray()) o.Leave(this, false); }
+            finally { Committing = false; Objects.Clear(); }
+            EventHandler end = EndCommit;
+            BeginCommit = null; EndCommit = null;
+            end?.Invoke(this, EventArgs.Empty);
+        }
+
+        void Write()
+        {
+            IOdbClass first = Objects.FirstOrDefault(o => o.Provider != null);
+            if (first == null) return;
+            using (MySqlConnection con = ((SQLDataProvider)first.Provider).Open())
+            using (MySqlTransaction dbt = con.BeginTransaction())
+            {
+                foreach (IOdbClass o in Objects)
+                {
+                    if (o.Provider == null) continue;
+                    OdbClassInfo ci = OdbClassInfo.Get(o.GetType());
+                    OdbSerializationSave s = new OdbSerializationSave();
+                    o.SaveDSData(s);
+                    List<object> keys = ci.Keys.Select(k => OdbSerializationSave.ToDb(s.Values[k.Field][1], k)).ToList();
+                    List<ColumnInfo> cols = s.Names.Select(n => ci.Column(n)).Where(c => c != null).ToList();
+                    List<object> vals = cols.Select(c => OdbSerializationSave.ToDb(s.Values[c.Field][0], c)).ToList();
+                    string table = OdbClassInfo.Quote(ci.TableName);
+                    if (o.CurrentState == OdbObjectStates.Deleted)
+                    {
+                        if (OdbClassHelper.Extra(o).BeforeDelete != OdbObjectStates.Unchanged) continue;
+                        Exec(con, dbt, "DELETE FROM " + table + " WHERE " + OdbClassInfo.Where(ci.Keys), keys);
+                        // Rows of classes that link here with Constraint=Cascade go with it.
+                        foreach (OdbClassInfo child in OdbDataProvider.Registered.Select(OdbClassInfo.Get))
+                            foreach (LinkInfo l in child.Links.Where(l => l.Target == ci && l.Constraint == ConstraintModes.Cascade))
+                                Exec(con, dbt, "DELETE FROM " + OdbClassInfo.Quote(child.TableName) + " WHERE " + OdbClassInfo.Where(l.Fields), keys);
+                    }
+                    else if (o.CurrentState == OdbObjectStates.New)
+                        Exec(con, dbt, "INSERT INTO " + table + " (" + string.Join(", ", cols.Select(c => OdbClassInfo.Quote(c.Field)))
+                            + ") VALUES (" + string.Join(", ", cols.Select((c, i) => "@p" + i)) + ")", vals);
+                    else
+                        Exec(con, dbt, "UPDATE " + table + " SET " + string.Join(", ", cols.Select((c, i) => OdbClassInfo.Quote(c.Field) + " = @p" + i))
+                            + " WHERE " + OdbClassInfo.Where(ci.Keys, cols.Count), vals.Concat(keys).ToList());
+                }
+                dbt.Commit();
+            }
+        }
+
+        static void Exec(MySqlConnection con, MySqlTransaction dbt, string sql, IList<object> args)
+        {
+            using (MySqlCommand cmd = new MySqlCommand(sql, con, dbt))
+            {
+                for (int i = 0; i < args.Count; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public void Rollback()
+        {
+            rolledBack = true;
+            foreach (IOdbClass o in Objects.ToArray()) o.Leave(this, true);
+            Objects.Clear();
+        }
+
+        public IEnumerator GetEnumerator() { return Objects.ToArray().GetEnumerator(); }
+    }
+
+    [Serializable]
+    public abstract class ObKey
+    {
+        [NonSerialized] internal OdbDataProvider Provider;
+        internal readonly bool IsNull;
+        protected ObKey(OdbDataProvider provider) { Provider = provider; }
+        protected ObKey(ObKey key) { Provider = key.Provider; IsNull = key.IsNull; }
+        protected ObKey(OdbDataProvider provider, DBNull nullKey) { Provider = provider; IsNull = true; }
+        protected abstract bool KeysEqual(ObKey key);
+        protected abstract int KeysHash();
+        public abstract object[] Keys();
+        public static int AddHash(int h1, int h2) { return h1 * 31 + h2; }
+
+        // Null keys equal nothing; keys of different types are never compared.
+        public override bool Equals(object obj)
+        {
+            ObKey k = obj as ObKey;
+            return k != null && k.GetType() == GetType() && !IsNull && !k.IsNull && KeysEqual(k);
+        }
+        public override int GetHashCode() { return IsNull ? 0 : KeysHash(); }
+    }
+
+    public static class OdbClassHelper
+    {
+        internal class ObjectExtra { internal HashSet<string> Assigned = new HashSet<string>(); internal OdbObjectStates BeforeDelete; }
+        static readonly ConditionalWeakTable<object, ObjectExtra> extras = new ConditionalWeakTable<object, ObjectExtra>();
+        internal static ObjectExtra Extra(object obj) { return extras.GetOrCreateValue(obj); }
+
+        public static void ContructClass(IOdbView obj) { }
+
+        // Assignments are only noted: the properties assigned on a never stored object are what
+        // LoadByPrimaryKey matches on besides the key.
+        public static void CheckAssign(IOdbView obj, string property, object oldValue, object newValue)
+        {
+            IOdbClass c = obj as IOdbClass;
+            if (c != null && c.CurrentState == OdbObjectStates.Transient) Extra(obj).Assigned.Add(property);
+        }
+        public static void CheckCPAssign(IOdbView obj, string property, object oldValue, object newValue) { CheckAssign(obj, property, oldValue, newValue); }
+        public static void CheckLinkAssign<T>(IOdbView obj, string property, LinkToValue<T> link, T newValue) where T : class { }
+        public static void UpdateFK(IOdbView obj, Type fkType) { }
+
+        public static void PropertyChanged(PropertyChangedEventHandler handler, object sender, string propertyName)
+        {
+            handler?.Invoke(sender, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public static void BeginLoadClass(IOdbClass obj, OdbSerializationLoad serInfo) { }
+
+        public static IOdbView EndLoadClass(IOdbClass obj, OdbSerializationLoad serInfo, ref OdbObjectStates state, ref Transaction tran, ref OdbDataProvider provider, ref ObDataCache cache)
+        {
+            state = OdbObjectStates.Unchanged;
+            tran = null;
+            provider = serInfo.Provider;
+            cache = serInfo.Cache;
+            return obj;
+        }
+
+        public static void SaveClass(IOdbView obj, OdbSerializationSave serInfo) { }
+
+        public static void CreateClass(IOdbClass obj, Transaction tran, OdbDataProvider provider, ObDataCache cache, ref OdbObjectStates state, ref OdbDataProvider providerField, ref ObDataCache cacheField)
+        {
+            providerField = provider;
+            cacheField = cache;
+            state = OdbObjectStates.New;
+            (obj as IOdbEventCreate)?.CreateObject(provider);
+            if (tran != null) obj.Join(tran);
+        }
+
+        public static void UndeleteClass(IOdbClass obj, ref OdbObjectStates state)
+        {
+            if (state == OdbObjectStates.Deleted) state = Extra(obj).BeforeDelete;
+        }
+
+        public static void AttachProvider(IOdbClass obj, OdbDataProvider provider, ObDataCache cache, ref OdbObjectStates state, ref OdbDataProvider providerField, ref ObDataCache cacheField)
+        {
+            providerField = provider;
+            cacheField = cache;
+            if (state == OdbObjectStates.Transient) state = OdbObjectStates.Unchanged;
+        }
+
+        // The object's own delete handler runs first, while it still has its live state.
+        public static void DeleteClass(IOdbClass obj, ref OdbObjectStates state)
+        {
+            if (state == OdbObjectStates.Deleted) return;
+            (obj as IOdbEventDelete)?.DeleteObject();
+            Extra(obj).BeforeDelete = state;
+            state = OdbObjectStates.Deleted;
+        }
+
+        // Runs in IOdbClass.BeginCommit: edit events for objects that are saved, then verification.
+        public static void VerifyClass(IOdbClass obj)
+        {
+            OdbObjectStates state = obj.CurrentState;
+            IOdbEventEdit edit = obj as IOdbEventEdit;
+            if (edit != null && state != OdbObjectStates.Deleted)
+            {
+                if (state != OdbObjectStates.New) edit.EditObject();
+                edit.EditingObject(obj.CurrentTransaction);
+            }
+            (obj as IOdbEventVerify)?.VerifyObject();
+        }
+
+        public static void JoinTransaction(IOdbClass obj, Transaction tran, ref Transaction tranField, ref OdbObjectStates state)
+        {
+            if (tranField == tran) return;
+            if (tranField != null) throw new InvalidOperationException("The object already belongs to another transaction.");
+            tranField = tran;
+            tran.Objects.Add(obj);
+        }
+
+        // Leaving with undo drops what the transaction did; a commit stores new objects. A plain
+        // Leave keeps the pending state, so another transaction that joins the object writes it.
+        public static void LeaveTransaction(IOdbClass obj, Transaction tran, bool undo, ref Transaction tranField, ref OdbObjectStates state)
+        {
+            if (tran != null) tran.Objects.Remove(obj);
+            tranField = null;
+            if (undo)
+            {
+                if (state == OdbObjectStates.Deleted) state = Extra(obj).BeforeDelete;
+                if (state == OdbObjectStates.New) state = OdbObjectStates.Transient;
+            }
+            else if (tran != null && tran.Committing && state == OdbObjectStates.New)
+                state = OdbObjectStates.Unchanged;
+        }
+
+        // The object of type t with this key among the live objects of a transaction, or null.
+        internal static IOdbClass InTransaction(Transaction tran, Type t, ObKey key)
+        {
+            if (tran == null || key == null || key.IsNull) return null;
+            return tran.Objects.FirstOrDefault(o => t.IsInstanceOfType(o) && key.Equals(o.GetPrimaryKey()));
+        }
+
+        internal static object DefaultOf(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
+    }
+
+    public static class OdbClass
+    {
+        // Matches the key parts that are set (not at their default) and the other properties
+        // assigned since the example object was made; returns the first row, or null.
+        public static IOdbClass LoadByPrimaryKey(this IOdbClass obj, OdbDataProvider provider, ObDataCache cache)
+        {
+            OdbClassInfo ci = OdbClassInfo.Get(obj.GetType());
+            HashSet<string> assigned = OdbClassHelper.Extra(obj).Assigned;
+            List<string> where = new List<string>();
+            List<object> args = new List<object>();
+            foreach (ColumnInfo c in ci.Columns)
+            {
+                object v = c.Property.GetValue(obj, null);
+                if (c.IsKey ? Equals(v, OdbClassHelper.DefaultOf(c.Type)) : !assigned.Contains(c.Name)) continue;
+                object dbv = c.ToDb(v);
+                if (dbv is DBNull) { where.Add(OdbClassInfo.Quote(c.Field) + " IS NULL"); continue; }
+                where.Add(OdbClassInfo.Quote(c.Field) + " = @p" + args.Count);
+                args.Add(dbv);
+            }
+            if (where.Count == 0) return null;
+            return OdbClassInfo.Select(provider ?? obj.Provider ?? OdbDataProvider.Default, ci, string.Join(" AND ", where), args, new GroupLoader(null))
+                .FirstOrDefault() as IOdbClass;
+        }
+
+        public static IOdbClass LoadByPrimaryKey(this IOdbClass obj) { return LoadByPrimaryKey(obj, null, ObDataCache.Current); }
+
+        // Loads the object of type t with this key: from the owner's transaction when it is there,
+        // else from the store.
+        internal static object Find(Type t, ObKey key, IOdbView owner)
+        {
+            if (key == null || key.IsNull) return null;
+            IOdbClass o = OdbClassHelper.InTransaction((owner as IOdbClass)?.CurrentTransaction, t, key);
+            if (o != null) return o.CurrentState == OdbObjectStates.Deleted ? null : o;
+            OdbDataProvider p = key.Provider ?? owner?.Provider ?? OdbDataProvider.Default;
+            OdbClassInfo ci = OdbClassInfo.Get(t);
+            object[] keys = key.Keys();
+            if (p == null || ci == null) return null;
+            return OdbClassInfo.Select(p, ci, OdbClassInfo.Where(ci.Keys), ci.Keys.Select((k, i) => k.ToDb(keys[i])).ToList(), null).FirstOrDefault();
+        }
+    }
+
+    internal interface ILinkValue { void Set(object value); }
+
+    public struct LinkToValue<T> : ILinkValue where T : class
+    {
+        T value;
+        // Loads the target once; a target not found is looked for again on the next call.
+        public void Resolve(ObKey key, IOdbView owner) { if (value == null) value = (T)OdbClass.Find(typeof(T), key, owner); }
+        public void ResolveNull() { value = null; }
+        public void Unresolve() { value = null; }
+        public T Value { get { return value; } }
+        void ILinkValue.Set(object v) { value = (T)v; }
+    }
+
+    [Serializable]
+    public class Relation<T> : List<T> where T : class
+    {
+        [NonSerialized] readonly IOdbClass parent;
+        readonly string linkProperty;
+
+        protected Relation(IOdbClass parent, string linkProperty, bool fLoaded)
+        {
+            this.parent = parent;
+            this.linkProperty = linkProperty;
+        }
+
+        public void DoAutoRefresh(ObKey foreignKey) { Fill(foreignKey); }
+
+        // Only named groups are loaded with their owner; the default group is loaded on access.
+        public void LoadRelation2(GroupLoader loader, ObKey foreignKey, string group)
+        {
+            if (group != null && loader != null && loader.Group == group) Fill(foreignKey);
+        }
+
+        // Children whose link to the owner cascades are deleted with it; other links leave them.
+        public void CheckDelete(ObKey foreignKey, string linkProperty)
+        {
+            LinkInfo link = OdbClassInfo.Get(typeof(T)).Link(linkProperty);
+            Transaction tran = parent.CurrentTransaction;
+            if (link != null && link.Constraint == ConstraintModes.Cascade && tran != null)
+                foreach (T child in ToArray()) tran.Delete((IOdbClass)(object)child);
+        }
+
+        public void Sort(string property, ListSortDirection direction)
+        {
+            PropertyInfo p = typeof(T).GetProperty(property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            int sign = direction == ListSortDirection.Descending ? -1 : 1;
+            Sort((a, b) => sign * Comparer.Default.Compare(p.GetValue(a, null), p.GetValue(b, null)));
+        }
+
+        // The stored children whose link fields equal the key, as the owner's transaction sees them:
+        // its instances replace stored ones, its deleted ones are left out and its new ones added.
+        void Fill(ObKey fk)
+        {
+            Clear();
+            OdbClassInfo ci = OdbClassInfo.Get(typeof(T));
+            LinkInfo link = ci.Link(linkProperty);
+            if (fk == null || fk.IsNull || link == null) return;
+            Transaction tran = parent.CurrentTransaction;
+            object[] keys = fk.Keys();
+            List<object> args = link.Fields.Select((f, i) => f.ToDb(keys[i])).ToList();
+            OdbDataProvider p = parent.Provider ?? fk.Provider;
+            if (p != null)
+                foreach (IOdbClass child in OdbClassInfo.Select(p, ci, OdbClassInfo.Where(link.Fields), args, null))
+                {
+                    IOdbClass o = OdbClassHelper.InTransaction(tran, typeof(T), child.GetPrimaryKey());
+                    if (o == null)
+                    {
+                        FieldInfo f = typeof(T).GetField("_fld__" + linkProperty, BindingFlags.Instance | BindingFlags.NonPublic);
+                        object box = f?.GetValue(child);
+                        if (box is ILinkValue) { ((ILinkValue)box).Set(parent); f.SetValue(child, box); }
+                        Add((T)child);
+                    }
+                    else if (o.CurrentState != OdbObjectStates.Deleted) Add((T)o);
+                }
+            if (tran != null)
+                foreach (IOdbClass o in tran.Objects.ToArray())
+                    if (o is T && o.CurrentState == OdbObjectStates.New && !Contains((T)o)
+                        && link.Fields.Select((f, i) => Equals(f.ToDb(f.Property.GetValue(o, null)), args[i])).All(b => b))
+                        Add((T)o);
+        }
+    }
+
+    public enum QueryCondition { Equal = 0, Equals = 0, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Like, IsNull, IsNotNull }
+    public enum NControlPropertyTypes { AutoControl, Key, PrimaryKey, PrimaryKeyPart, PrimaryKeyProperty, ReadOnly, Tracked }
+    public enum ConstraintModes { None = 0, NoConstraint, Cascade, Ignore }
+
+    [AttributeUsage(AttributeTargets.Class)] public class NObjectAttribute : Attribute { public string TableName { get; set; } public string ClassName { get; set; } }
+    [AttributeUsage(AttributeTargets.Class)] public class DataSourceAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Property)]
+    public class NControlPropertyAttribute : Attribute
+    {
+        public NControlPropertyAttribute() { }
+        public NControlPropertyAttribute(NControlPropertyTypes type) { }
+        public int Ordinal { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public abstract class FieldValueAttribute : Attribute
+    {
+        internal string PropertyName;
+        public string FieldName { get; set; }
+        public bool Mandatory { get; set; }
+        public string EffectiveFieldName { get { return FieldName ?? PropertyName; } }
+
+        internal static FieldValueAttribute Of(PropertyInfo p)
+        {
+            FieldValueAttribute a = (FieldValueAttribute)Attribute.GetCustomAttribute(p, typeof(FieldValueAttribute));
+            if (a != null) a.PropertyName = p.Name;
+            return a;
+        }
+    }
+
+    // Stored NULL reads as the type's default everywhere below.
+    public class StringValueAttribute : FieldValueAttribute { public int Length { get; set; } }
+    public class GuidValueAttribute : FieldValueAttribute
+    {
+        public bool AutoGenGUID { get; set; }
+        public static Guid ValueFromDS(object v)
+        {
+            if (v is Guid) return (Guid)v;
+            if (v is byte[] && ((byte[])v).Length == 16) return new Guid((byte[])v);
+            string s = v as string;
+            return string.IsNullOrEmpty(s) ? Guid.Empty : new Guid(s);
+        }
+        public static object ValueToDS(Guid v) { return v; }
+    }
+    public class IntegerValueAttribute : FieldValueAttribute
+    {
+        public static int ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToInt32(v); }
+        public static object ValueToDS(int v) { return v; }
+    }
+    public class LongValueAttribute : FieldValueAttribute
+    {
+        public static long ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToInt64(v); }
+        public static object ValueToDS(long v) { return v; }
+    }
+    public class DoubleValueAttribute : FieldValueAttribute
+    {
+        public static double ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToDouble(v); }
+        public static object ValueToDS(double v) { return v; }
+    }
+    public class DateValueAttribute : FieldValueAttribute
+    {
+        public static DateTime ValueFromDS(object v) { return v == null || v is DBNull ? default(DateTime) : Convert.ToDateTime(v); }
+        public static object ValueToDS(DateTime v) { return v; }
+    }
+    public class BooleanValueAttribute : FieldValueAttribute
+    {
+        public bool AsInteger { get; set; }
+        public bool Nullable { get; set; }
+        public static bool ValueFromDS(object v) { return NullableValueFromDS(v) ?? false; }
+        public static bool? NullableValueFromDS(object v) { return v == null || v is DBNull ? (bool?)null : Convert.ToBoolean(v); }
+        public static object SaveAsBool(bool? v) { return v; }
+        public static object SaveAsInt32(bool v) { return v ? 1 : 0; }
+    }
+    public class BinaryValueAttribute : FieldValueAttribute { }
+    public class EnumValueAttribute : FieldValueAttribute
+    {
+        public static int ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToInt32(v); }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class LinkToAttribute : Attribute
+    {
+        public string LinkFields { get; set; }
+        public ConstraintModes Constraint { get; set; }
+        public bool Indexed { get; set; }
+        public bool NonLazy { get; set; }
+        public string Groups { get; set; }
+        // The default group (null) is part of every group load.
+        public static bool LoadedInGroup(GroupLoader loader, string group) { return loader != null && (group == null || loader.Group == group); }
+        // Reading the link property to pass it here has already resolved it.
+        public static void PreloadLink(object linked) { }
+    }
+    [AttributeUsage(AttributeTargets.Property)] public class RelationToAttribute : Attribute { public string ChildLinkProperty { get; set; } public bool Transient { get; set; } public string Groups { get; set; } }
+    [AttributeUsage(AttributeTargets.Property)] public class IndexAttribute : Attribute { internal readonly string Name; public IndexAttribute(string name) { Name = name; } }
+    [AttributeUsage(AttributeTargets.Class)] public class QueryProcedureAttribute : Attribute { public QueryProcedureAttribute(string queryClass) { } public string ProcedureName { get; set; } }
+    public class LengthException : Exception { public LengthException(string field, int maxLength) : base(field + " is longer than " + maxLength + " characters.") { } }
+    public class MandatoryException : Exception { public MandatoryException(string field) : base(field + " must have a value.") { } }
+}
+
+namespace Nolics.ORMapper.Base.QueryModel { public class ClassState { } }
+namespace Nolics.ORMapper.Base.Designer { public class QueryToolBoxItem { } }
+namespace Nolics.ORMapper.Base.Attribs { internal static class AttribsNamespacePlaceholder { } }
+namespace Nolics.ORMapper.Xml { internal static class XmlNamespacePlaceholder { } }
+
+namespace Nolics.ORMapper.DataProviders
+{
+    using Nolics.ORMapper.Base;
+
+    public class Connection : IDisposable
+    {
+        internal readonly MySqlConnection Con;
+        internal Connection(MySqlConnection con) { Con = con; }
+        public IDbCommand CreateCommand() { return Con.CreateCommand(); }
+        public void Dispose() { Con.Dispose(); }
+    }
+
+    public abstract class SQLDataProvider : OdbDataProvider
+    {
+        readonly string connectionString;
+
+        protected SQLDataProvider(string connectionName)
+        {
+            ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings[connectionName];
+            if (cs == null) throw new ConfigurationErrorsException("No connection string named '" + connectionName + "'.");
+            connectionString = cs.ConnectionString;
+        }
+
+        internal MySqlConnection Open()
+        {
+            MySqlConnection con = new MySqlConnection(connectionString);
+            con.Open();
+            return con;
+        }
+
+        public Connection GetConnection() { return new Connection(Open()); }
+        public void ReleaseConnection(Connection connection) { connection?.Dispose(); }
+        public virtual SQLBlockBuilder GetSQLBuilder() { return null; }
+
+        // Creates the missing tables, columns and indexes of every registered class, then runs the
+        // .sql resources of the registered assemblies.
+        public override void Upgrade()
+        {
+            using (MySqlConnection con = Open())
+            {
+                foreach (Type t in Registered.ToArray())
+                {
+                    OdbClassInfo ci = OdbClassInfo.Get(t);
+                    string table = OdbClassInfo.Quote(ci.TableName);
+                    HashSet<string> cols = Names(con, "SELECT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @p0", ci.TableName);
+                    if (cols.Count == 0)
+                        Exec(con, "CREATE TABLE " + table + " (" + string.Join(", ", ci.Columns.Select(Definition))
+                            + (ci.Keys.Count > 0 ? ", PRIMARY KEY (" + string.Join(", ", ci.Keys.Select(k => OdbClassInfo.Quote(k.Field))) + ")" : "") + ") CHARACTER SET utf8mb4");
+                    else
+                        foreach (ColumnInfo c in ci.Columns.Where(c => !cols.Contains(c.Field)))
+                            Exec(con, "ALTER TABLE " + table + " ADD " + Definition(c));
+                    HashSet<string> indexes = Names(con, "SELECT INDEX_NAME FROM information_schema.STATISTICS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @p0", ci.TableName);
+                    foreach (var ix in ci.Indexes.Where(ix => !indexes.Contains(ix.Key) && ix.Value.Count > 0))
+                        Exec(con, "CREATE INDEX " + OdbClassInfo.Quote(ix.Key) + " ON " + table + " ("
+                            + string.Join(", ", ix.Value.Select(c => OdbClassInfo.Quote(c.Field) + (c.SqlType.StartsWith("LONG") ? "(255)" : ""))) + ")");
+                }
+                foreach (string script in SchemaScripts()) Exec(con, script);
+            }
+        }
+
+        static string Definition(ColumnInfo c) { return OdbClassInfo.Quote(c.Field) + " " + c.SqlType + (c.IsKey ? " NOT NULL" : " NULL"); }
+
+        static void Exec(MySqlConnection con, string sql)
+        {
+            using (MySqlCommand cmd = new MySqlCommand(sql, con)) cmd.ExecuteNonQuery();
+        }
+
+        static HashSet<string> Names(MySqlConnection con, string sql, string table)
+        {
+            HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            using (MySqlCommand cmd = new MySqlCommand(sql, con))
+            {
+                cmd.Parameters.AddWithValue("@p0", table.ToLowerInvariant());
+                using (MySqlDataReader r = cmd.ExecuteReader())
+                    while (r.Read()) names.Add(r.GetString(0));
+            }
+            return names;
+        }
+    }
+
+    public class SqlServer2000Provider : SQLDataProvider
+    {
+        public SqlServer2000Provider(string connectionName) : base(connectionName) { }
+        public override SQLBlockBuilder GetSQLBuilder() { return new SqlServer2000StmtBuilder(this, GetConnection()); }
+    }
+    public class SqlServer2005Provider : SqlServer2000Provider
+    {
+        public SqlServer2005Provider(string connectionName) : base(connectionName) { }
+        public override SQLBlockBuilder GetSQLBuilder() { return new SqlServer2005StmtBuilder(this, GetConnection()); }
+    }
+    public class OracleProvider : SQLDataProvider
+    {
+        public OracleProvider(string connectionName) : base(connectionName) { }
+        public override SQLBlockBuilder GetSQLBuilder() { return new OracleStmtBuilder(this, GetConnection()); }
+    }
+}
