@@ -263,10 +263,10 @@ namespace Telerik.Cms.Engine.Data
 			ContentManager.Providers[this.ProviderName].DetachTagsFromContent(ID);
 			// Comments are fetched and deleted in two identical passes; the second pass catches
 			// any comments still returned by the provider after the first round of deletions.
-			IList items = ContentManager.Providers[this.ProviderName].GetComments(ID, true, String.Empty);
+			IList items = ContentManager.Providers[this.ProviderName].GetComments(ID, false, String.Empty);
 			foreach (IComment item in items)
 				ContentManager.Providers[this.ProviderName].DeleteComment(item);
-			items = ContentManager.Providers[this.ProviderName].GetComments(ID, true, String.Empty);
+			items = ContentManager.Providers[this.ProviderName].GetComments(ID, false, String.Empty);
 			foreach (IComment item in items)
 				ContentManager.Providers[this.ProviderName].DeleteComment(item);
 		}
@@ -510,7 +510,7 @@ namespace Telerik.Cms.Engine.Data
 				// Sorts the live collection in place, newest first, on every read, so callers
 				// holding the list also see this order.
 				this.ContentVersion.Thumbnails.Sort("DateCreated", ListSortDirection.Descending);
-				return this.ContentVersion.Thumbnails;
+				return this.ContentVersion.Thumbnails_static;
 			}
 		}
 

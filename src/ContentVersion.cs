@@ -394,10 +394,11 @@ namespace Telerik.Cms.Engine.Data
 				}
 			}
 
-			// A silent change keeps the previous modification date. Every other verify, including
-			// one on a deleted object, sets it to the current local time.
+			// A silent change keeps the previous modification date for that one save. Every other
+			// verify, including one on a deleted object, sets it to the current local time.
 			if (!isSilentChange)
 				DateModified = DateTime.Now;
+			isSilentChange = false;
 		}
 
 		#endregion

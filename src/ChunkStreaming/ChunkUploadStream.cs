@@ -64,6 +64,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
 
             this.chunkInfo.TotalSize = 0;
             this.chunkInfo.NumberOfChunks = 0;
+            this.chunkInfo.ChunkSize = this.chunkSize;
 
             this.currentChunkPosition = 0;
             this.currentChunk = null;
@@ -138,7 +139,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
             // 100-byte chunk.
             if (this.chunkInfo.NumberOfChunks == 0)
             {
-                this.currentChunk = provider.CreateChunkData(chunkInfo.ContentID, 0);
+                this.currentChunk = provider.CreateChunkData((IContent)content, 0);
                 
                 // allocate buffer space
                 if (currentChunk.Data == null)
@@ -185,7 +186,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
 
                     GC.Collect();
 
-                    currentChunk = provider.CreateChunkData(chunkInfo.ContentID, newOrd);
+                    currentChunk = provider.CreateChunkData((IContent)content, newOrd);
 
                     if (currentChunk.Data == null)
                     {

@@ -445,6 +445,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                 }
 
                 ContentQuery query = new ContentQuery();
+                query.Provider = this.odbProvider;
                 ContentVersionQuery cvQuery = new ContentVersionQuery();
                 cvQuery.Provider = query.Provider;
                 cvQuery.Group = "Localization";
@@ -1156,12 +1157,12 @@ namespace Telerik.Cms.Engine.Data.Providers
 
                 // This path joins sf_CmsTaggedContent into the meta-data count so only rows of the
                 // given tag are counted.
-                string joinTable = "SELECT COUNT(*) FROM sf_GCMetaData T1 INNER JOIN ON sf_CmsTaggedContent T2 ON T1.ContentID = T2.ContentID";
+                string joinTable = "SELECT COUNT(*) FROM sf_GCMetaData T1 INNER JOIN sf_CmsTaggedContent TC ON T1.ContentID = TC.ContentID";
                 build.Append(" WHERE T1.Application = ");
                 this.AppendParameter(build, command, "P_app", DbType.String, app);
                 build.Append(" AND T1.LangID = ");
                 build.Append(this.GetCurrentCulture().LCID);
-                build.Append(" AND T2.TagID = '");
+                build.Append(" AND TC.TagID = '");
                 build.Append(tagId);
                 build.Append("'");
 
@@ -1427,16 +1428,16 @@ namespace Telerik.Cms.Engine.Data.Providers
                     sb.Append(" <> ");
                     break;
                 case SearchCondition.GreaterThan:
-                    sb.Append(" < ");
-                    break;
-                case SearchCondition.GreaterThanOrEqual:
-                    sb.Append(" <= ");
-                    break;
-                case SearchCondition.LessThan:
                     sb.Append(" > ");
                     break;
-                case SearchCondition.LessThanOrEqual:
+                case SearchCondition.GreaterThanOrEqual:
                     sb.Append(" >= ");
+                    break;
+                case SearchCondition.LessThan:
+                    sb.Append(" < ");
+                    break;
+                case SearchCondition.LessThanOrEqual:
+                    sb.Append(" <= ");
                     break;
                 case SearchCondition.Like:
                     // Like searches match anywhere in the value: "abc" becomes "%abc%".
@@ -1882,7 +1883,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                 MetaDataQuery metaQuery = LoadQuery(true, 0, 0, string.Empty, status, parentIDs, new IMetaSearchInfo[] { filter[i] });
                 metaQuery.ForEach(delegate(MetaData md)
                 {
-                    collection.Add(md.Parent, null);
+                    collection.Add(md.ContentBase, null);
                 });
 
                 collections[i] = collection;
@@ -2408,7 +2409,10 @@ namespace Telerik.Cms.Engine.Data.Providers
                                     {
                                         foreach (IContent item in list)
                                         {
-                                            query.AndCondition("CntID", QueryCondition.Equal, item.ID);
+                                            if (list[0] == item)
+                                                query.AndCondition("CntID", QueryCondition.Equal, item.ID);
+                                            else
+                                                query.OrCondition("CntID", QueryCondition.Equal, item.ID);
                                         }
                                     }
                                     else
@@ -2530,7 +2534,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                 case "Text":
                     {
                         string val = string.Format("%{0}%", value1);
-                        query.AndCondition("Text", QueryCondition.Like, value1);
+                        query.AndCondition("TextValue", QueryCondition.Like, val);
                         query.LoadAll();
                         break;
                     }
@@ -2572,7 +2576,10 @@ namespace Telerik.Cms.Engine.Data.Providers
                         {
                             foreach (IContent item in list)
                             {
-                                query.AndCondition("CntID", QueryCondition.Equal, item.ID);
+                                if (list[0] == item)
+                                    query.AndCondition("CntID", QueryCondition.Equal, item.ID);
+                                else
+                                    query.OrCondition("CntID", QueryCondition.Equal, item.ID);
                             }
                         }
                         else
@@ -2629,15 +2636,14 @@ namespace Telerik.Cms.Engine.Data.Providers
             query.Group = "Comment";
             query.OrderBy = sortExp;
 
-            // from = 0 and max = 0 load every comment; otherwise Load(maximumRows, startRowIndex)
-            // is called.
+            // from = 0 and max = 0 load every comment; otherwise rows start to start + max.
             if (maximumRows == 0 && startRowIndex == 0)
             {
                 query.LoadAll();
             }
             else
             {
-                query.Load(maximumRows, startRowIndex);
+                query.Load(startRowIndex + maximumRows, startRowIndex);
             }
 
             return query;

@@ -281,6 +281,15 @@ namespace Telerik.Cms.Engine.Data.Providers
                 if (!string.IsNullOrEmpty(sortDir))
                     EmitText(sortDir);
             }
+            else
+            {
+                string orderby = (string)queryData["$orderBy"];
+                if (!string.IsNullOrEmpty(orderby))
+                {
+                    EmitText(" ORDER BY ");
+                    EmitText(orderby);
+                }
+            }
             #endregion
             SQLCommandEventArgs eventArgs = null;
             if (queryData != null)

@@ -733,7 +733,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                 {
                     sortCol = "DateTimeValue";
                 }
-                else if (mKey.ValueType == MetaValueTypes.Text)
+                else if (mKey.ValueType == MetaValueTypes.ShortText)
                 {
                     sortCol = "ShortText";
                 }

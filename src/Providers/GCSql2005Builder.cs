@@ -257,6 +257,12 @@ namespace Telerik.Cms.Engine.Data.Providers
             {
                 if (!isFilterSort || keyFields <= 1)
                 {
+                    // An open OR group is closed first, so the sort key holds for every row.
+                    if (!rspClosed)
+                    {
+                        this.EmitText(" )");
+                        rspClosed = true;
+                    }
                     this.EmitText(" AND T");
                     this.EmitText(sortIndex.ToString());
                     this.EmitText(".[KeyValue] = '");

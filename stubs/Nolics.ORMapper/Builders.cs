@@ -61,11 +61,15 @@ namespace Nolics.ORMapper.DataProviders
         string Parameter(int index, object value)
         {
             IDbDataParameter p = command.CreateParameter();
-            p.ParameterName = "@p" + index;
+            p.ParameterName = "p" + index;
             p.Value = value == null ? DBNull.Value : value is Enum ? Convert.ToInt32(value) : value;
             command.Parameters.Add(p);
-            return p.ParameterName;
+            return ParameterMarker(p.ParameterName);
         }
+
+        /// <summary>A name and a parameter as the dialect writes them in SQL text.</summary>
+        protected virtual string Quote(string name) { return OdbClassInfo.Quote(name); }
+        protected virtual string ParameterMarker(string name) { return "@" + name; }
 
         /// <summary>A plain query: SELECT ... WHERE (ANDed conditions) OR (...) for each OR group, ORDER BY, limit.
         /// A procedure query with a procedure name is a CALL with its parameters in declaration order.</summary>
@@ -108,12 +112,12 @@ namespace Nolics.ORMapper.DataProviders
             return EndStatement(new SQLCommandEventArgs(SQLCommandTypes.Select, command, qi), queryData);
         }
 
-        protected virtual void EmitTableName(OdbClassInfo dbClassInfo) { EmitText(OdbClassInfo.Quote(dbClassInfo.TableName)); }
+        protected virtual void EmitTableName(OdbClassInfo dbClassInfo) { EmitText(Quote(dbClassInfo.TableName)); }
 
         void EmitColumn(OdbClassInfo ci, ColumnInfo c, bool qualified)
         {
             if (qualified) { EmitTableName(ci.DeclaringClass(c.Value)); EmitText("."); }
-            EmitText(OdbClassInfo.Quote(c.Field));
+            EmitText(Quote(c.Field));
         }
 
         /// <summary>Writes one condition. The value is p{paramIndex}, or the field's column of a procedure query's data.
@@ -129,7 +133,7 @@ namespace Nolics.ORMapper.DataProviders
                 LinkInfo l = QueryConditionAttribute.LinkOf(ci, path[i]);
                 EmitText("(");
                 for (int j = 0; j < l.Fields.Count; j++) { if (j > 0) EmitText(", "); EmitColumn(ci, l.Fields[j], i == 0); }
-                EmitText(") IN (SELECT " + string.Join(", ", l.Target.Keys.Select(c => OdbClassInfo.Quote(c.Field))) + " FROM ");
+                EmitText(") IN (SELECT " + string.Join(", ", l.Target.Keys.Select(c => Quote(c.Field))) + " FROM ");
                 EmitTableName(l.Target);
                 EmitText(" WHERE ");
                 ci = l.Target;
@@ -215,10 +219,15 @@ namespace Nolics.ORMapper.DataProviders
     public class SqlServer2000StmtBuilder : SQLBlockBuilder { public SqlServer2000StmtBuilder(SqlServer2000Provider provider, Connection con) : base(provider, con) { } }
     public class SqlServer2005StmtBuilder : SQLBlockBuilder { public SqlServer2005StmtBuilder(SqlServer2005Provider provider, Connection con) : base(provider, con) { } }
 
-    /// <summary>Oracle's builder: for now it writes the same SQL as the base.</summary>
+    /// <summary>Oracle's builder: "UPPER-CASE" quoted names, ':' parameters, and the first maxRows rows of the
+    /// ordered query kept by ROWNUM around it. (Its connection runs MariaDB's ORACLE sql_mode, see Connection.)</summary>
     public class OracleStmtBuilder : SQLBlockBuilder
     {
         public OracleStmtBuilder(OracleProvider provider, Connection con) : base(provider, con) { }
         protected string[] fNames;
+        protected override string Quote(string name) { return "\"" + name.ToUpperInvariant() + "\""; }
+        protected override string ParameterMarker(string name) { return ":" + name; }
+        protected override void EmitBeginQuery(StmtContext context, DataRow queryData, int maxRows, string groupName) { if (maxRows > 0) EmitText("SELECT * FROM ("); }
+        protected override void EmitEndQuery(StmtContext context, DataRow queryData, int maxRows, string groupName) { if (maxRows > 0) EmitText(") WHERE ROWNUM <= " + maxRows); }
     }
 }

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
 using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -262,11 +263,12 @@ namespace Nolics.ORMapper.Base
         public static void ContructClass(IOdbView obj) { }
 
         // Assignments are only noted: the properties assigned on a never stored object are what
-        // LoadByPrimaryKey matches on besides the key.
+        // LoadByPrimaryKey matches on besides the key. Never attached means no provider: a new
+        // CmsContentBase starts Unchanged, not Transient.
         public static void CheckAssign(IOdbView obj, string property, object oldValue, object newValue)
         {
             IOdbClass c = obj as IOdbClass;
-            if (c != null && c.CurrentState == OdbObjectStates.Transient) Extra(obj).Assigned.Add(property);
+            if (c != null && c.Provider == null) Extra(obj).Assigned.Add(property);
         }
         public static void CheckCPAssign(IOdbView obj, string property, object oldValue, object newValue) { CheckAssign(obj, property, oldValue, newValue); }
         public static void CheckLinkAssign<T>(IOdbView obj, string property, LinkToValue<T> link, T newValue) where T : class { }
@@ -393,7 +395,7 @@ namespace Nolics.ORMapper.Base
         public static IOdbClass LoadByPrimaryKey(this IOdbClass obj) { return LoadByPrimaryKey(obj, null, ObDataCache.Current); }
 
         // Loads the object of type t with this key: from the owner's transaction when it is there,
-        // else from the store.
+        // else from the store, once per key while a query builds its objects (see Loading).
         internal static object Find(Type t, ObKey key, IOdbView owner)
         {
             if (key == null || key.IsNull) return null;
@@ -403,8 +405,16 @@ namespace Nolics.ORMapper.Base
             OdbClassInfo ci = OdbClassInfo.Get(t);
             object[] keys = key.Keys();
             if (p == null || ci == null) return null;
-            return OdbClassInfo.Select(p, ci, OdbClassInfo.Where(ci.Keys), ci.Keys.Select((k, i) => k.ToDb(keys[i])).ToList(), null).FirstOrDefault();
+            object found;
+            if (Loading != null && Loading.TryGetValue(key, out found)) return found;
+            found = OdbClassInfo.Select(p, ci, OdbClassInfo.Where(ci.Keys), ci.Keys.Select((k, i) => k.ToDb(keys[i])).ToList(), null).FirstOrDefault();
+            if (Loading != null) Loading[key] = found;
+            return found;
         }
+
+        // While a query builds its objects: the linked objects found so far, by key, so that rows
+        // linking to the same object share one instance (e.g. the tags of a user's links, listed once).
+        [ThreadStatic] internal static Dictionary<ObKey, object> Loading;
     }
 
     internal interface ILinkValue { void Set(object value); }
@@ -597,12 +607,43 @@ namespace Nolics.ORMapper.DataProviders
 {
     using Nolics.ORMapper.Base;
 
+    /// <summary>A connection for statements. An OracleProvider's runs in MariaDB's ORACLE sql_mode (double-quoted
+    /// names, ROWNUM), and its commands take ':name' parameters as Oracle's client does.</summary>
     public class Connection : IDisposable
     {
         internal readonly MySqlConnection Con;
-        internal Connection(MySqlConnection con) { Con = con; }
-        public IDbCommand CreateCommand() { return Con.CreateCommand(); }
+        readonly bool oracle;
+        internal Connection(MySqlConnection con, bool oracle)
+        {
+            Con = con;
+            this.oracle = oracle;
+            if (oracle) using (MySqlCommand c = new MySqlCommand("SET SESSION sql_mode = 'ORACLE'", con)) c.ExecuteNonQuery();
+        }
+        public IDbCommand CreateCommand() { return oracle ? new OracleCommand(Con.CreateCommand()) : (IDbCommand)Con.CreateCommand(); }
         public void Dispose() { Con.Dispose(); }
+    }
+
+    // A MariaDB command that, when run, turns the ':name' parameters of its text (outside '...' literals) into '@name'.
+    class OracleCommand : DbCommand
+    {
+        readonly MySqlCommand cmd;
+        internal OracleCommand(MySqlCommand cmd) { this.cmd = cmd; }
+        void Rewrite() { cmd.CommandText = Regex.Replace(cmd.CommandText, @"'[^']*'|:(\w+)", m => m.Groups[1].Success ? "@" + m.Groups[1].Value : m.Value); }
+        public override string CommandText { get { return cmd.CommandText; } set { cmd.CommandText = value; } }
+        public override int CommandTimeout { get { return cmd.CommandTimeout; } set { cmd.CommandTimeout = value; } }
+        public override CommandType CommandType { get { return cmd.CommandType; } set { cmd.CommandType = value; } }
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get; set; }
+        protected override DbConnection DbConnection { get { return cmd.Connection; } set { cmd.Connection = (MySqlConnection)value; } }
+        protected override DbParameterCollection DbParameterCollection { get { return cmd.Parameters; } }
+        protected override DbTransaction DbTransaction { get { return cmd.Transaction; } set { cmd.Transaction = (MySqlTransaction)value; } }
+        public override void Cancel() { cmd.Cancel(); }
+        public override void Prepare() { cmd.Prepare(); }
+        protected override DbParameter CreateDbParameter() { return cmd.CreateParameter(); }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { Rewrite(); return cmd.ExecuteReader(behavior); }
+        public override int ExecuteNonQuery() { Rewrite(); return cmd.ExecuteNonQuery(); }
+        public override object ExecuteScalar() { Rewrite(); return cmd.ExecuteScalar(); }
+        protected override void Dispose(bool disposing) { if (disposing) cmd.Dispose(); base.Dispose(disposing); }
     }
 
     public abstract class SQLDataProvider : OdbDataProvider
@@ -623,7 +664,7 @@ namespace Nolics.ORMapper.DataProviders
             return con;
         }
 
-        public Connection GetConnection() { return new Connection(Open()); }
+        public Connection GetConnection() { return new Connection(Open(), this is OracleProvider); }
         public void ReleaseConnection(Connection connection) { connection?.Dispose(); }
         public virtual SQLBlockBuilder GetSQLBuilder() { return null; }
 
