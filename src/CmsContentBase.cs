@@ -428,6 +428,13 @@ namespace Telerik.Cms.Engine.Data
 						}
 					}
 				}
+				// A version cached while the item was in no or another transaction follows it into its current one.
+				else if (((IOdbClass)this).CurrentTransaction != null && ((IOdbClass)contentVersion).CurrentTransaction != ((IOdbClass)this).CurrentTransaction)
+				{
+					if (((IOdbClass)contentVersion).CurrentTransaction != null)
+						((IOdbClass)contentVersion).CurrentTransaction.Leave(contentVersion);
+					((IOdbClass)this).CurrentTransaction.Join(contentVersion);
+				}
 				return contentVersion;
 			}
 		}

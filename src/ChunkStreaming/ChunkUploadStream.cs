@@ -139,7 +139,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
             // 100-byte chunk.
             if (this.chunkInfo.NumberOfChunks == 0)
             {
-                this.currentChunk = provider.CreateChunkData((IContent)content, 0);
+                this.currentChunk = provider.CreateChunkData(chunkInfo.ContentID, 0);
                 
                 // allocate buffer space
                 if (currentChunk.Data == null)
@@ -186,7 +186,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
 
                     GC.Collect();
 
-                    currentChunk = provider.CreateChunkData((IContent)content, newOrd);
+                    currentChunk = provider.CreateChunkData(chunkInfo.ContentID, newOrd);
 
                     if (currentChunk.Data == null)
                     {

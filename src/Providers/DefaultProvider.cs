@@ -2502,14 +2502,14 @@ namespace Telerik.Cms.Engine.Data.Providers
                     }
                 }
 
-                if (count >= startRowIndex && count <= maximumRows)
+                if (count >= startRowIndex && (count < startRowIndex + maximumRows || maximumRows == 0 && startRowIndex == 0))
                 {
                     if (found)
                     {
                         result.Add((Comment)cnt);
                     }
                 }
-                count++;
+                if (found) count++;
             }
 
             return result;

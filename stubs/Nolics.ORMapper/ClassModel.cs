@@ -15,12 +15,14 @@
 //   RelationInfo: Property, Child (OdbClassInfo), ChildLink (the LinkInfo in Child), Groups
 //   OdbClassInfo.Quote(name)          "[name]"
 //   OdbClassInfo.Materialize(ci, IDataRecord row, OdbDataProvider p, ObDataCache c, GroupLoader loader)
-//                                     builds an OdbSerializationLoad over the row (columns by field name),
-//                                     calls IOdbView.LoadDSData, then LoadedDSData(loader); returns the loaded view
+//                                     the row's object through c.Load (columns by field name); returns the loaded view
 //   OdbClassInfo.Select(p, ci, where, args, loader)  runs "SELECT * FROM table [WHERE where]" with args bound
 //                                     to @p0, @p1, ... and materializes every row (List<IOdbView>)
 //   new GroupLoader(string group)     the group name of a load (null = default group)
-//   new OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider p, ObDataCache c)
+//   ObDataCache.Current.Load(ci, IDictionary<string, object> values, p, loader)  the object of a row through
+//                                     the identity map: the live instance with its key reloaded, else a new one;
+//                                     calls IOdbView.LoadDSData, then LoadedDSData(loader)
+//   new OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider p, ObDataCache c[, OdbSerializationSave own])
 //   FieldValueAttribute.Of(PropertyInfo p)  the value attribute of any property (also a query's) with its
 //                                     property name set, so EffectiveFieldName works; null when there is none
 //   OdbDataProvider.Default           the provider a query without one uses (the last one created)
@@ -134,10 +136,7 @@ namespace Nolics.ORMapper.Base.OdbClassManager
             Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < row.FieldCount; i++)
                 if (!values.ContainsKey(row.GetName(i))) values[row.GetName(i)] = row.GetValue(i);
-            IOdbView obj = (IOdbView)Activator.CreateInstance(ci.ActualClass, true);
-            obj = obj.LoadDSData(new OdbSerializationLoad(values, p, c));
-            obj.LoadedDSData(loader);
-            return obj;
+            return c.Load(ci, values, p, loader);
         }
 
         internal static List<IOdbView> Select(OdbDataProvider p, OdbClassInfo ci, string where, IList<object> args, GroupLoader loader)
@@ -159,13 +158,7 @@ namespace Nolics.ORMapper.Base.OdbClassManager
                     }
             }
             // Objects are built after the reader is closed, as loading one may load others.
-            foreach (var values in rows)
-            {
-                IOdbView obj = (IOdbView)Activator.CreateInstance(ci.ActualClass, true);
-                obj = obj.LoadDSData(new OdbSerializationLoad(values, p, ObDataCache.Current));
-                obj.LoadedDSData(loader);
-                result.Add(obj);
-            }
+            foreach (var values in rows) result.Add(ObDataCache.Current.Load(ci, values, p, loader));
             return result;
         }
 

@@ -1,5 +1,5 @@
 // Replacement of the object mapper (a stand-in written from its callers in src/): object life cycle,
-// transactions, keys, links, relations, value conversions, schema upgrade and the data providers,
+// transactions, the identity map, keys, links, relations, value conversions, schema upgrade and the data providers,
 // over MySqlConnector against MariaDB (sql_mode=MSSQL). Queries and statement builders are in Query.cs,
 // the class model in ClassModel.cs.
 using System;
@@ -86,7 +86,70 @@ namespace Nolics.ORMapper.Base
         public virtual void Upgrade() { }
     }
 
-    public class ObDataCache { public static ObDataCache Current { get; } = new ObDataCache(); }
+    // The identity map: one live instance per provider, mapped class and primary key, held weakly.
+    // A row whose object is alive reloads that instance (see OdbSerializationLoad.GetValue).
+    public class ObDataCache
+    {
+        public static ObDataCache Current { get; } = new ObDataCache();
+        readonly ConditionalWeakTable<OdbDataProvider, Dictionary<string, WeakReference>> maps = new ConditionalWeakTable<OdbDataProvider, Dictionary<string, WeakReference>>();
+
+        // The object of a row: the live one with the row's key, else a new one; it is in the map before its groups load.
+        internal IOdbView Load(OdbClassInfo ci, IDictionary<string, object> values, OdbDataProvider p, GroupLoader loader)
+        {
+            Dictionary<string, WeakReference> map = maps.GetOrCreateValue(p);
+            string key = Key(ci, f => values.ContainsKey(f) ? values[f] : null);
+            WeakReference w;
+            IOdbView obj = null;
+            lock (map) if (key != null && map.TryGetValue(key, out w)) obj = w.Target as IOdbView;
+            OdbSerializationSave own = null;
+            if (obj != null) obj.SaveDSData(own = new OdbSerializationSave());
+            else obj = (IOdbView)Activator.CreateInstance(ci.ActualClass, true);
+            obj = obj.LoadDSData(new OdbSerializationLoad(values, p, this, own));
+            Put(map, key, obj);
+            obj.LoadedDSData(loader);
+            return obj;
+        }
+
+        // At commit, before the objects leave: an object leaves the map under its original key and, unless deleted, enters it under its key.
+        internal void Committed(IOdbClass o)
+        {
+            OdbClassInfo ci = OdbClassInfo.Get(o.GetType());
+            if (o.Provider == null || ci == null) return;
+            OdbSerializationSave s = new OdbSerializationSave();
+            o.SaveDSData(s);
+            Dictionary<string, WeakReference> map = maps.GetOrCreateValue(o.Provider);
+            string original = Key(ci, f => s.Values.ContainsKey(f) ? s.Values[f][1] : null);
+            WeakReference w;
+            lock (map) if (original != null && map.TryGetValue(original, out w) && w.Target == o) map.Remove(original);
+            if (o.CurrentState != OdbObjectStates.Deleted) Put(map, Key(ci, f => s.Values.ContainsKey(f) ? s.Values[f][0] : null), o);
+        }
+
+        // Entries of collected objects are dropped now and then.
+        static void Put(Dictionary<string, WeakReference> map, string key, object obj)
+        {
+            if (key == null) return;
+            lock (map)
+            {
+                map[key] = new WeakReference(obj);
+                if (map.Count % 1024 == 0)
+                    foreach (string k in map.Where(e => !e.Value.IsAlive).Select(e => e.Key).ToList()) map.Remove(k);
+            }
+        }
+
+        // Class and key values, as the store holds them; null while a key part is unset.
+        static string Key(OdbClassInfo ci, Func<string, object> value)
+        {
+            if (ci.Keys.Count == 0) return null;
+            string key = ci.ActualClass.FullName;
+            foreach (ColumnInfo k in ci.Keys)
+            {
+                object v = OdbSerializationSave.ToDb(value(k.Field), k);
+                if (v is DBNull) return null;
+                key += "\n" + Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            return key;
+        }
+    }
 
     public class GroupLoader
     {
@@ -97,17 +160,22 @@ namespace Nolics.ORMapper.Base
     public class OdbSerializationLoad
     {
         readonly IDictionary<string, object> values;
+        readonly OdbSerializationSave own;
         internal readonly OdbDataProvider Provider;
         internal readonly ObDataCache Cache;
-        internal OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider provider, ObDataCache cache)
+        internal OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider provider, ObDataCache cache, OdbSerializationSave own = null)
         {
-            this.values = values; Provider = provider; Cache = cache;
+            this.values = values; Provider = provider; Cache = cache; this.own = own;
         }
-        // The stored value serves as both the current and the original value.
+        // The stored value is the original, and the current value unless a reloaded object (own: what it
+        // saves) had changed it.
         public object GetValue(string name, bool original)
         {
             object v;
-            return values.TryGetValue(name, out v) && !(v is DBNull) ? v : null;
+            object[] mine;
+            if (!original && own != null && own.Values.TryGetValue(name, out mine) && !Equals(mine[0], mine[1])) v = mine[0];
+            else values.TryGetValue(name, out v);
+            return v is DBNull ? null : v;
         }
     }
 
@@ -153,9 +221,10 @@ namespace Nolics.ORMapper.Base
         public void Join(IOdbClass obj) { obj.Join(this); }
         public void Leave(IOdbClass obj) { obj.Leave(this, false); }
 
+        // An object still in another transaction (one never committed) leaves it to be deleted in this one.
         public void Delete(IOdbClass obj)
         {
-            if (obj.CurrentTransaction != this) obj.Join(this);
+            if (obj.CurrentTransaction != this) { obj.CurrentTransaction?.Leave(obj); obj.Join(this); }
             if (obj.CurrentState != OdbObjectStates.Deleted) obj.Delete();
         }
 
@@ -168,6 +237,7 @@ namespace Nolics.ORMapper.Base
             // Every object is verified before anything is written; verifying may enlist more objects.
             for (int i = 0; i < Objects.Count; i++) Objects[i].BeginCommit();
             Write();
+            foreach (IOdbClass o in Objects) ObDataCache.Current.Committed(o);
             Committing = true;
             try { foreach (IOdbClass o in Objects.ToArray()) o.Leave(this, false); }
             finally { Committing = false; Objects.Clear(); }
@@ -283,8 +353,8 @@ namespace Nolics.ORMapper.Base
 
         public static IOdbView EndLoadClass(IOdbClass obj, OdbSerializationLoad serInfo, ref OdbObjectStates state, ref Transaction tran, ref OdbDataProvider provider, ref ObDataCache cache)
         {
-            state = OdbObjectStates.Unchanged;
-            tran = null;
+            // A reloaded object that belongs to a transaction keeps its state there.
+            if (tran == null) state = OdbObjectStates.Unchanged;
             provider = serInfo.Provider;
             cache = serInfo.Cache;
             return obj;
@@ -395,7 +465,7 @@ namespace Nolics.ORMapper.Base
         public static IOdbClass LoadByPrimaryKey(this IOdbClass obj) { return LoadByPrimaryKey(obj, null, ObDataCache.Current); }
 
         // Loads the object of type t with this key: from the owner's transaction when it is there,
-        // else from the store, once per key while a query builds its objects (see Loading).
+        // else from the store (the live instance, through the cache).
         internal static object Find(Type t, ObKey key, IOdbView owner)
         {
             if (key == null || key.IsNull) return null;
@@ -405,16 +475,8 @@ namespace Nolics.ORMapper.Base
             OdbClassInfo ci = OdbClassInfo.Get(t);
             object[] keys = key.Keys();
             if (p == null || ci == null) return null;
-            object found;
-            if (Loading != null && Loading.TryGetValue(key, out found)) return found;
-            found = OdbClassInfo.Select(p, ci, OdbClassInfo.Where(ci.Keys), ci.Keys.Select((k, i) => k.ToDb(keys[i])).ToList(), null).FirstOrDefault();
-            if (Loading != null) Loading[key] = found;
-            return found;
+            return OdbClassInfo.Select(p, ci, OdbClassInfo.Where(ci.Keys), ci.Keys.Select((k, i) => k.ToDb(keys[i])).ToList(), null).FirstOrDefault();
         }
-
-        // While a query builds its objects: the linked objects found so far, by key, so that rows
-        // linking to the same object share one instance (e.g. the tags of a user's links, listed once).
-        [ThreadStatic] internal static Dictionary<ObKey, object> Loading;
     }
 
     internal interface ILinkValue { void Set(object value); }

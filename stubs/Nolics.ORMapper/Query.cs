@@ -58,19 +58,8 @@ namespace Nolics.ORMapper.Base
             // Objects are built after the reader is closed, as loading one (its group) may load others.
             Clear();
             GroupLoader loader = new GroupLoader(Group);
-            Dictionary<ObKey, object> outer = OdbClass.Loading;
-            OdbClass.Loading = outer ?? new Dictionary<ObKey, object>();
-            try
-            {
-                foreach (Dictionary<string, object> values in rows)
-                {
-                    IOdbView obj = (IOdbView)Activator.CreateInstance(ci.ActualClass, true);
-                    obj = obj.LoadDSData(new OdbSerializationLoad(values, p, ObDataCache.Current));
-                    obj.LoadedDSData(loader);
-                    Add((T)obj);
-                }
-            }
-            finally { OdbClass.Loading = outer; }
+            foreach (Dictionary<string, object> values in rows)
+                Add((T)ObDataCache.Current.Load(ci, values, p, loader));
         }
 
         // The query-data row of the builder contract: four columns per condition ($cond_type{i}, $cond_or{i},

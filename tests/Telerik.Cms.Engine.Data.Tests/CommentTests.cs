@@ -149,15 +149,18 @@ namespace Telerik.Cms.Engine.Data.Tests
         }
 
         [Fact]
-        public void The_text_filter_also_matches_part_of_the_text_on_a_provider_without_dynamic_fields()
+        public void The_filter_expression_is_combined_and_paged_in_memory_on_a_provider_without_dynamic_fields()
         {
             DefaultProvider plain = Start("CommentPlain", "CmsDatabasePlain");
             IContent content = Content(plain, "News");
             Comment(plain, content, "bob", "great article");
             Comment(plain, content, "ann", "spam here");
             Comment(plain, content, "cid", "so great");
+            Comment(plain, content, "dan", "great too");
 
-            Assert.Equal("bob,cid", Authors(plain.GetComments("", 0, 10, "Text:great")));
+            Assert.Equal("bob,cid,dan", Authors(plain.GetComments("", 0, 0, "Text:great")));
+            Assert.Equal("cid,dan", Authors(plain.GetComments("Author ASC", 0, 0, "Text:great;Author:d"), false));
+            Assert.Equal("dan", Authors(plain.GetComments("Author ASC", 1, 1, "Text:great;Author:d"), false));
         }
 
         [Fact]

@@ -37,6 +37,15 @@ namespace Telerik.Cms.Engine.Data.Tests
             return (long)TestDatabase.Scalar("SELECT COUNT(*) FROM " + table + " WHERE " + idColumn + " = @id", new MySqlParameter("@id", id.ToString()));
         }
 
+        // The application through another provider instance: its loads are new objects, not the ones in hand
+        // (one live instance per provider and stored row), as another process would see them.
+        DefaultProvider Other()
+        {
+            DefaultProvider other = TestDatabase.StartProvider("ContentOther", "contentapp");
+            foreach (var key in provider.MetaKeys) other.MetaKeys.Add(key.Key, key.Value);
+            return other;
+        }
+
         IContent SaveText(string text, bool fireEvents = false)
         {
             IContent c = provider.CreateContent("text/html");
@@ -113,7 +122,7 @@ namespace Telerik.Cms.Engine.Data.Tests
             Assert.Equal("Hello", loaded.Content);
             Assert.Equal("alice", loaded.Owner);
             Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("de-DE");
-            Assert.Equal("Hallo", provider.GetContent(id).Content);
+            Assert.Equal("Hallo", Other().GetContent(id).Content);
             Assert.Equal(2L, Rows("sf_CmsContentVersion", id));
         }
 
@@ -163,8 +172,8 @@ namespace Telerik.Cms.Engine.Data.Tests
             c.SetMetaData("Year", 2009);
             provider.SaveContent(c, true);
 
-            IContent en = provider.GetContent(id);
-            IContent de = provider.GetContent(id);
+            IContent en = Other().GetContent(id);
+            IContent de = Other().GetContent(id);
             de.Language = "de-DE";
             Assert.Equal("Hello", en.GetMetaData("Title"));
             Assert.Equal("Hallo", de.GetMetaData("Title"));
@@ -188,6 +197,7 @@ namespace Telerik.Cms.Engine.Data.Tests
             provider.SaveContent(c, false);
 
             c = provider.GetContent(c.ID);
+            c.Language = "en-US";   // the item in hand keeps the language it was last given
             c.Status = ContentStatus.Published;
             c.ParentID = to;
             provider.SaveContent(c, false);
@@ -277,11 +287,12 @@ namespace Telerik.Cms.Engine.Data.Tests
         {
             Guid a = SaveText("a").ID, b = SaveText("b").ID;
             IList list = new ArrayList { provider.GetContent(a), provider.GetContent(b) };
+            Assert.Equal(ContentStatus.Draft, ((IContent)list[0]).Status);
             provider.BulkUpdate<IContent>(list, c => { c.Status = ContentStatus.Published; return false; });
             provider.BulkUpdate<IContent>(list, c => c.ID == a, c => { c.ItemInfo = "bulk"; return true; });
 
-            Assert.Equal(ContentStatus.Published, provider.GetContent(a).Status);
-            Assert.Equal(ContentStatus.Published, provider.GetContent(b).Status);
+            Assert.Equal(ContentStatus.Published, Other().GetContent(a).Status);
+            Assert.Equal(ContentStatus.Published, Other().GetContent(b).Status);
             Assert.Equal("bulk", provider.GetContent(a).ItemInfo);
             Assert.Null(provider.GetContent(b).ItemInfo);
 

@@ -225,6 +225,7 @@ namespace Telerik.Cms.Engine.Data.Tests
             AddThree(provider);
             Assert.Equal("gamma,beta", Titles(provider.GetContent(0, 0, "Year DESC", null, null, null, Filter("Year", 1995, SearchCondition.GreaterThan))));
             Assert.Equal("beta", Titles(provider.GetContent(0, 1, "Year ASC", null, null, null, Filter("Year", 1995, SearchCondition.GreaterThan))));
+            Assert.Equal("beta", Titles(provider.GetContent(0, 0, "Year ASC", null, null, null, Filter("Year", 1995, SearchCondition.GreaterThan), Filter("Title", "gamma", SearchCondition.NotEqual))));
         }
     }
 }
