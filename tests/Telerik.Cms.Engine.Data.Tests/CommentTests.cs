@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using Telerik.Cms.Engine.Data.Providers;
 using Telerik.Cms.Engine.SpamProtector;
@@ -18,9 +17,7 @@ namespace Telerik.Cms.Engine.Data.Tests
         // A provider over its own application; DefaultMetaField Title is what the Parent filter searches.
         static DefaultProvider Start(string name, string connectionName)
         {
-            var provider = new DefaultProvider();
-            provider.Initialize(name, new NameValueCollection { { "connectionStringName", connectionName }, { "applicationName", "cmt" + Guid.NewGuid().ToString("N").Substring(0, 8) } });
-            ContentManager.Providers[name] = provider;
+            var provider = TestDatabase.StartProvider(name, "cmt" + Guid.NewGuid().ToString("N").Substring(0, 8), connectionName);
             provider.MetaKeys["Title"] = new MetaInfo("Title", MetaValueTypes.ShortText);
             provider.DefaultMetaField = "Title";
             return provider;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Threading;
 using Telerik.Cms.Engine.Data.Providers;
@@ -19,14 +18,8 @@ namespace Telerik.Cms.Engine.Data.Tests
         static DefaultProvider Start(bool plain = false)
         {
             string application = "list" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            DefaultProvider provider;
-            if (plain)
-            {
-                provider = new DefaultProvider();
-                provider.Initialize("ListingPlain", new NameValueCollection { { "connectionStringName", "CmsDatabasePlain" }, { "applicationName", application } });
-                ContentManager.Providers["ListingPlain"] = provider;
-            }
-            else provider = TestDatabase.StartProvider("ListingContent", application);
+            DefaultProvider provider = plain ? TestDatabase.StartProvider("ListingPlain", application, "CmsDatabasePlain")
+                : TestDatabase.StartProvider("ListingContent", application);
             provider.MetaKeys["Title"] = new MetaInfo("Title", MetaValueTypes.ShortText);
             provider.MetaKeys["Year"] = new MetaInfo("Year", MetaValueTypes.Integer);
             provider.MetaKeys["Publication_Date"] = new MetaInfo("Publication_Date", MetaValueTypes.DateTime);

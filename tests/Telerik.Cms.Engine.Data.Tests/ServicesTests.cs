@@ -1,7 +1,6 @@
 // Jobs 14 and 15: the content URL service, and listing and comments through the SQL Server 2000 and Oracle providers.
 using System;
 using System.Collections;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -18,9 +17,7 @@ namespace Telerik.Cms.Engine.Data.Tests
         // The host's part, over the named connection string, in an application of its own.
         static DefaultProvider Start(string name, string connectionName)
         {
-            var provider = new DefaultProvider();
-            provider.Initialize(name, new NameValueCollection { { "connectionStringName", connectionName }, { "applicationName", "svc" + Guid.NewGuid().ToString("N").Substring(0, 8) } });
-            ContentManager.Providers[name] = provider;
+            var provider = TestDatabase.StartProvider(name, "svc" + Guid.NewGuid().ToString("N").Substring(0, 8), connectionName);
             provider.MetaKeys["Title"] = new MetaInfo("Title", MetaValueTypes.ShortText);
             provider.MetaKeys["Summary"] = new MetaInfo("Summary", MetaValueTypes.Text);
             provider.DefaultMetaField = "Title";

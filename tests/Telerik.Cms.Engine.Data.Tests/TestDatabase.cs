@@ -15,9 +15,9 @@ namespace Telerik.Cms.Engine.Data.Tests
         public const string ConnectionName = "CmsDatabase";
 
         // The host's part: create the provider, initialize it from its config and register it under its name.
-        public static DefaultProvider StartProvider(string name, string application)
+        public static DefaultProvider StartProvider(string name, string application, string connectionName = ConnectionName)
         {
-            var config = new NameValueCollection { { "connectionStringName", ConnectionName }, { "applicationName", application } };
+            var config = new NameValueCollection { { "connectionStringName", connectionName }, { "applicationName", application } };
             var provider = new DefaultProvider();
             provider.Initialize(name, config);
             ContentManager.Providers[name] = provider;
