@@ -24,10 +24,7 @@ namespace Nolics.ORMapper.DataProviders
 
     public class SQLCommandEventArgs : EventArgs
     {
-        internal readonly SQLCommandTypes Type;
-        internal readonly IDbCommand Command;
-        internal readonly OdbQueryInfo QueryInfo;
-        public SQLCommandEventArgs(SQLCommandTypes type, IDbCommand command, OdbQueryInfo queryInfo) { Type = type; Command = command; QueryInfo = queryInfo; }
+        public SQLCommandEventArgs(SQLCommandTypes type, IDbCommand command, OdbQueryInfo queryInfo) { }
     }
 
     public abstract class SQLBlockBuilder
@@ -62,7 +59,7 @@ namespace Nolics.ORMapper.DataProviders
         {
             IDbDataParameter p = command.CreateParameter();
             p.ParameterName = "p" + index;
-            p.Value = value == null ? DBNull.Value : value is Enum ? Convert.ToInt32(value) : value;
+            p.Value = value;
             command.Parameters.Add(p);
             return ParameterMarker(p.ParameterName);
         }
@@ -85,16 +82,15 @@ namespace Nolics.ORMapper.DataProviders
                 return EndStatement(new SQLCommandEventArgs(SQLCommandTypes.Select, command, qi), queryData);
             }
             // An ad-hoc query's conditions come from the query data: each OR opens a new set (-1 before the first OR).
-            List<QueryConditionInfo> conditions = qi.Conditions ?? new List<QueryConditionInfo>();
-            if (qi.Conditions == null)
-                for (int i = 1, set = -1; queryData.Table.Columns.Contains("$cond_type" + i); i++)
-                {
-                    if ((bool)queryData["$cond_or" + i]) set++;
-                    QueryConditionAttribute a = new QueryConditionAttribute((QueryCondition)Enum.Parse(typeof(QueryCondition), (string)queryData["$cond_type" + i], true));
-                    a.ConditionSet = set;
-                    a.ConditionField = (string)queryData["$cond_property" + i];
-                    conditions.Add(new QueryConditionInfo { Condition = a });
-                }
+            List<QueryConditionInfo> conditions = new List<QueryConditionInfo>();
+            for (int i = 1, set = -1; queryData.Table.Columns.Contains("$cond_type" + i); i++)
+            {
+                if ((bool)queryData["$cond_or" + i]) set++;
+                QueryConditionAttribute a = new QueryConditionAttribute((QueryCondition)Enum.Parse(typeof(QueryCondition), (string)queryData["$cond_type" + i], true));
+                a.ConditionSet = set;
+                a.ConditionField = (string)queryData["$cond_property" + i];
+                conditions.Add(new QueryConditionInfo { Condition = a });
+            }
             EmitBeginQuery(context, queryData, maxRows, groupName);
             EmitSelect(context, conditions, maxRows, groupName);
             bool where = EmitWhereLimit(maxRows);
@@ -106,7 +102,7 @@ namespace Nolics.ORMapper.DataProviders
             }
             if (conditions.Count > 0) EmitText("))");
             EmitCustomWhere(context, where || conditions.Count > 0, queryData);
-            string orderBy = qi.IsProcedureQuery ? qi.OrderBy : (string)queryData["$orderBy"];
+            string orderBy = (string)queryData["$orderBy"];
             if (!string.IsNullOrEmpty(orderBy)) EmitText(" ORDER BY " + orderBy);
             EmitEndQuery(context, queryData, maxRows, groupName);
             return EndStatement(new SQLCommandEventArgs(SQLCommandTypes.Select, command, qi), queryData);
@@ -120,12 +116,12 @@ namespace Nolics.ORMapper.DataProviders
             EmitText(Quote(c.Field));
         }
 
-        /// <summary>Writes one condition. The value is p{paramIndex}, or the field's column of a procedure query's data.
+        /// <summary>Writes one condition on the value p{paramIndex} of the query data.
         /// A path through links ("Parent.LangID") becomes "(link columns) IN (SELECT key columns FROM linked table WHERE ...)",
         /// so it needs no join in FROM.</summary>
         protected void EmitCondition(QueryConditionAttribute condition, FieldValueAttribute field, OdbQueryInfo queryInfo, DataRow queryData, int paramIndex)
         {
-            object value = field == null ? queryData["p" + paramIndex] : queryData[field.EffectiveFieldName];
+            object value = queryData["p" + paramIndex];
             string[] path = condition.ConditionField.Split('.');
             OdbClassInfo ci = queryInfo.ClassInfo;
             for (int i = 0; i < path.Length - 1; i++)
@@ -149,7 +145,7 @@ namespace Nolics.ORMapper.DataProviders
             {
                 string sqlOp = op == QueryCondition.NotEqual ? " <> " : op == QueryCondition.GreaterThan ? " > " : op == QueryCondition.GreaterThanOrEqual ? " >= "
                     : op == QueryCondition.LessThan ? " < " : op == QueryCondition.LessThanOrEqual ? " <= " : op == QueryCondition.Like ? " LIKE " : " = ";
-                EmitText(sqlOp + Parameter(paramIndex, value is string ? value : col.ToDb(value)));
+                EmitText(sqlOp + Parameter(paramIndex, col.ToDb(value)));
             }
             EmitText(new string(')', path.Length - 1));
         }

@@ -1,28 +1,25 @@
 // Replacement of the object mapper (a stand-in): the class model, read from the mapping attributes
 // of the mapped classes, and the loading of objects from data rows.
 //
-// Internal API for the other mapper parts (only added to, never renamed):
+// Internal API for the other mapper parts:
 //   OdbClassInfo.Get(Type t)          model of a mapped class ([NObject]); null for an unmapped type. Cached.
 //   ci.ActualClass, ci.TableName, ci.Columns (List<ColumnInfo>), ci.Keys (primary key columns by Ordinal),
-//   ci.Links (List<LinkInfo>), ci.Relations (List<RelationInfo>), ci.Indexes (index name -> columns)
+//   ci.Links (List<LinkInfo>), ci.Indexes (index name -> columns)
 //   ci.Column(name)                   column by property name or by field name (case-insensitive), else null
-//   ci.Link(name), ci.Relation(name)  by property name, else null
+//   ci.Link(name)                     by property name, else null
 //   ColumnInfo: Property, Name (property name), Field (column name = Value.EffectiveFieldName), Type (CLR type),
-//               Value (the FieldValueAttribute), Length, Mandatory, IsKey, SqlType, ToDb(value) (a CLR value
+//               Value (the FieldValueAttribute), Length, IsKey, SqlType, ToDb(value) (a CLR value
 //               to a command parameter value, through the attribute's ValueToDS where it has one)
 //   LinkInfo:   Property, Target (OdbClassInfo), Fields (this class's columns in LinkFields order, matching
-//               Target.Keys), Constraint, Groups, NonLazy, Indexed
-//   RelationInfo: Property, Child (OdbClassInfo), ChildLink (the LinkInfo in Child), Groups
+//               Target.Keys), Constraint, Groups
 //   OdbClassInfo.Quote(name)          "[name]"
-//   OdbClassInfo.Materialize(ci, IDataRecord row, OdbDataProvider p, ObDataCache c, GroupLoader loader)
-//                                     the row's object through c.Load (columns by field name); returns the loaded view
-//   OdbClassInfo.Select(p, ci, where, args, loader)  runs "SELECT * FROM table [WHERE where]" with args bound
+//   OdbClassInfo.Select(p, ci, where, args, loader)  runs "SELECT * FROM table WHERE where" with args bound
 //                                     to @p0, @p1, ... and materializes every row (List<IOdbView>)
 //   new GroupLoader(string group)     the group name of a load (null = default group)
 //   ObDataCache.Current.Load(ci, IDictionary<string, object> values, p, loader)  the object of a row through
 //                                     the identity map: the live instance with its key reloaded, else a new one;
 //                                     calls IOdbView.LoadDSData, then LoadedDSData(loader)
-//   new OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider p, ObDataCache c[, OdbSerializationSave own])
+//   new OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider p, ObDataCache c, OdbSerializationSave own)
 //   FieldValueAttribute.Of(PropertyInfo p)  the value attribute of any property (also a query's) with its
 //                                     property name set, so EffectiveFieldName works; null when there is none
 //   OdbDataProvider.Default           the provider a query without one uses (the last one created)
@@ -34,7 +31,6 @@
 //   The stored procedure sf_GetCntMetaData(IN _ContentID CHAR(36)) ships in src/Schema (applied by Upgrade).
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Reflection;
 using Nolics.ORMapper.Base;
@@ -54,12 +50,10 @@ namespace Nolics.ORMapper.Base.OdbClassManager
         internal List<ColumnInfo> Columns = new List<ColumnInfo>();
         internal List<ColumnInfo> Keys;
         internal List<LinkInfo> Links = new List<LinkInfo>();
-        internal List<RelationInfo> Relations = new List<RelationInfo>();
         internal Dictionary<string, List<ColumnInfo>> Indexes = new Dictionary<string, List<ColumnInfo>>();
 
         internal static OdbClassInfo Get(Type type)
         {
-            if (type == null) return null;
             lock (cache)
             {
                 OdbClassInfo ci;
@@ -101,9 +95,6 @@ namespace Nolics.ORMapper.Base.OdbClassManager
                     Links.Add(li);
                     if (lt.Indexed) AddIndex("IX_" + TableName + "_" + p.Name, li.Fields.ToArray());
                 }
-                RelationToAttribute rt = (RelationToAttribute)Attribute.GetCustomAttribute(p, typeof(RelationToAttribute));
-                if (rt != null)
-                    Relations.Add(new RelationInfo { Property = p, Attribute = rt, ChildType = ChildTypeOf(p.PropertyType) });
             }
         }
 
@@ -114,41 +105,23 @@ namespace Nolics.ORMapper.Base.OdbClassManager
             l.AddRange(cols.Where(c => c != null && !l.Contains(c)));
         }
 
-        static Type ChildTypeOf(Type relationType)
-        {
-            for (Type t = relationType; t != null; t = t.BaseType)
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Relation<>)) return t.GetGenericArguments()[0];
-            return null;
-        }
-
         internal ColumnInfo Column(string name)
         {
             return Columns.FirstOrDefault(c => c.Name == name) ?? Columns.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase))
                 ?? Columns.FirstOrDefault(c => string.Equals(c.Field, name, StringComparison.OrdinalIgnoreCase));
         }
         internal LinkInfo Link(string name) { return Links.FirstOrDefault(l => l.Property.Name == name); }
-        internal RelationInfo Relation(string name) { return Relations.FirstOrDefault(r => r.Property.Name == name); }
 
         internal static string Quote(string name) { return "[" + name + "]"; }
 
-        internal static IOdbView Materialize(OdbClassInfo ci, IDataRecord row, OdbDataProvider p, ObDataCache c, GroupLoader loader)
-        {
-            Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < row.FieldCount; i++)
-                if (!values.ContainsKey(row.GetName(i))) values[row.GetName(i)] = row.GetValue(i);
-            return c.Load(ci, values, p, loader);
-        }
-
         internal static List<IOdbView> Select(OdbDataProvider p, OdbClassInfo ci, string where, IList<object> args, GroupLoader loader)
         {
-            List<IOdbView> result = new List<IOdbView>();
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             using (var con = ((SQLDataProvider)p).Open())
             using (var cmd = con.CreateCommand())
             {
-                cmd.CommandText = "SELECT * FROM " + Quote(ci.TableName) + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where);
-                for (int i = 0; args != null && i < args.Count; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
+                cmd.CommandText = "SELECT * FROM " + Quote(ci.TableName) + " WHERE " + where;
+                for (int i = 0; i < args.Count; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
                 using (var r = cmd.ExecuteReader())
                     while (r.Read())
                     {
@@ -158,8 +131,7 @@ namespace Nolics.ORMapper.Base.OdbClassManager
                     }
             }
             // Objects are built after the reader is closed, as loading one may load others.
-            foreach (var values in rows) result.Add(ObDataCache.Current.Load(ci, values, p, loader));
-            return result;
+            return rows.Select(values => ObDataCache.Current.Load(ci, values, p, loader)).ToList();
         }
 
         // "[a] = @p0 AND [b] = @p1 ..." over the columns, numbering from start.
@@ -179,7 +151,6 @@ namespace Nolics.ORMapper.Base.OdbClassManager
         internal string Name { get { return Property.Name; } }
         internal bool IsKey { get { return KeyOrdinal >= 0; } }
         internal int Length { get { StringValueAttribute s = Value as StringValueAttribute; return s == null ? 0 : s.Length; } }
-        internal bool Mandatory { get { return Value != null && Value.Mandatory; } }
 
         internal string SqlType
         {
@@ -206,7 +177,7 @@ namespace Nolics.ORMapper.Base.OdbClassManager
                 MethodInfo m = Value.GetType().GetMethod("ValueToDS", BindingFlags.Public | BindingFlags.Static, null, new[] { v.GetType() }, null);
                 if (m != null) v = m.Invoke(null, new[] { v });
             }
-            return OdbSerializationSave.ToDb(v, this);
+            return OdbSerializationSave.ToDb(v);
         }
     }
 
@@ -217,18 +188,6 @@ namespace Nolics.ORMapper.Base.OdbClassManager
         internal OdbClassInfo Target;
         internal List<ColumnInfo> Fields = new List<ColumnInfo>();
         internal ConstraintModes Constraint { get { return Attribute.Constraint; } }
-        internal string Groups { get { return Attribute.Groups; } }
-        internal bool NonLazy { get { return Attribute.NonLazy; } }
-        internal bool Indexed { get { return Attribute.Indexed; } }
-    }
-
-    internal class RelationInfo
-    {
-        internal PropertyInfo Property;
-        internal RelationToAttribute Attribute;
-        internal Type ChildType;
-        internal OdbClassInfo Child { get { return OdbClassInfo.Get(ChildType); } }
-        internal LinkInfo ChildLink { get { return Child.Link(Attribute.ChildLinkProperty); } }
         internal string Groups { get { return Attribute.Groups; } }
     }
 }

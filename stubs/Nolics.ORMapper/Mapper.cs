@@ -1,7 +1,7 @@
 // Replacement of the object mapper (a stand-in written from its callers in src/): object life cycle,
-// transactions, the identity map, keys, links, relations, value conversions, schema upgrade and the data providers,
-// over MySqlConnector against MariaDB (sql_mode=MSSQL). Queries and statement builders are in Query.cs,
-// the class model in ClassModel.cs.
+// transactions, the identity map, keys, links, relations, the mapping attributes and their value conversions,
+// schema upgrade and the data providers, over MySqlConnector against MariaDB (sql_mode=MSSQL). Queries are in
+// Query.cs, the statement builders in Builders.cs, the class model in ClassModel.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -114,7 +114,7 @@ namespace Nolics.ORMapper.Base
         internal void Committed(IOdbClass o)
         {
             OdbClassInfo ci = OdbClassInfo.Get(o.GetType());
-            if (o.Provider == null || ci == null) return;
+            if (o.Provider == null) return;
             OdbSerializationSave s = new OdbSerializationSave();
             o.SaveDSData(s);
             Dictionary<string, WeakReference> map = maps.GetOrCreateValue(o.Provider);
@@ -139,11 +139,10 @@ namespace Nolics.ORMapper.Base
         // Class and key values, as the store holds them; null while a key part is unset.
         static string Key(OdbClassInfo ci, Func<string, object> value)
         {
-            if (ci.Keys.Count == 0) return null;
             string key = ci.ActualClass.FullName;
             foreach (ColumnInfo k in ci.Keys)
             {
-                object v = OdbSerializationSave.ToDb(value(k.Field), k);
+                object v = OdbSerializationSave.ToDb(value(k.Field));
                 if (v is DBNull) return null;
                 key += "\n" + Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -163,7 +162,7 @@ namespace Nolics.ORMapper.Base
         readonly OdbSerializationSave own;
         internal readonly OdbDataProvider Provider;
         internal readonly ObDataCache Cache;
-        internal OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider provider, ObDataCache cache, OdbSerializationSave own = null)
+        internal OdbSerializationLoad(IDictionary<string, object> values, OdbDataProvider provider, ObDataCache cache, OdbSerializationSave own)
         {
             this.values = values; Provider = provider; Cache = cache; this.own = own;
         }
@@ -189,7 +188,7 @@ namespace Nolics.ORMapper.Base
             Values[name] = new[] { value, originalValue };
         }
 
-        internal static object ToDb(object v, ColumnInfo col)
+        internal static object ToDb(object v)
         {
             if (v == null || v is DBNull) return DBNull.Value;
             if (v is Enum) return Convert.ToInt32(v);
@@ -259,9 +258,9 @@ namespace Nolics.ORMapper.Base
                     OdbClassInfo ci = OdbClassInfo.Get(o.GetType());
                     OdbSerializationSave s = new OdbSerializationSave();
                     o.SaveDSData(s);
-                    List<object> keys = ci.Keys.Select(k => OdbSerializationSave.ToDb(s.Values[k.Field][1], k)).ToList();
+                    List<object> keys = ci.Keys.Select(k => OdbSerializationSave.ToDb(s.Values[k.Field][1])).ToList();
                     List<ColumnInfo> cols = s.Names.Select(n => ci.Column(n)).Where(c => c != null).ToList();
-                    List<object> vals = cols.Select(c => OdbSerializationSave.ToDb(s.Values[c.Field][0], c)).ToList();
+                    List<object> vals = cols.Select(c => OdbSerializationSave.ToDb(s.Values[c.Field][0])).ToList();
                     string table = OdbClassInfo.Quote(ci.TableName);
                     if (o.CurrentState == OdbObjectStates.Deleted)
                     {
@@ -431,8 +430,7 @@ namespace Nolics.ORMapper.Base
         // The object of type t with this key among the live objects of a transaction, or null.
         internal static IOdbClass InTransaction(Transaction tran, Type t, ObKey key)
         {
-            if (tran == null || key == null || key.IsNull) return null;
-            return tran.Objects.FirstOrDefault(o => t.IsInstanceOfType(o) && key.Equals(o.GetPrimaryKey()));
+            return tran?.Objects.FirstOrDefault(o => t.IsInstanceOfType(o) && key.Equals(o.GetPrimaryKey()));
         }
 
         internal static object DefaultOf(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
@@ -468,13 +466,12 @@ namespace Nolics.ORMapper.Base
         // else from the store (the live instance, through the cache).
         internal static object Find(Type t, ObKey key, IOdbView owner)
         {
-            if (key == null || key.IsNull) return null;
+            if (key.IsNull) return null;
             IOdbClass o = OdbClassHelper.InTransaction((owner as IOdbClass)?.CurrentTransaction, t, key);
             if (o != null) return o.CurrentState == OdbObjectStates.Deleted ? null : o;
             OdbDataProvider p = key.Provider ?? owner?.Provider ?? OdbDataProvider.Default;
             OdbClassInfo ci = OdbClassInfo.Get(t);
             object[] keys = key.Keys();
-            if (p == null || ci == null) return null;
             return OdbClassInfo.Select(p, ci, OdbClassInfo.Where(ci.Keys), ci.Keys.Select((k, i) => k.ToDb(keys[i])).ToList(), null).FirstOrDefault();
         }
     }
@@ -535,7 +532,7 @@ namespace Nolics.ORMapper.Base
             Clear();
             OdbClassInfo ci = OdbClassInfo.Get(typeof(T));
             LinkInfo link = ci.Link(linkProperty);
-            if (fk == null || fk.IsNull || link == null) return;
+            if (fk.IsNull) return;
             Transaction tran = parent.CurrentTransaction;
             object[] keys = fk.Keys();
             List<object> args = link.Fields.Select((f, i) => f.ToDb(keys[i])).ToList();
@@ -599,7 +596,6 @@ namespace Nolics.ORMapper.Base
         public static Guid ValueFromDS(object v)
         {
             if (v is Guid) return (Guid)v;
-            if (v is byte[] && ((byte[])v).Length == 16) return new Guid((byte[])v);
             string s = v as string;
             return string.IsNullOrEmpty(s) ? Guid.Empty : new Guid(s);
         }
@@ -607,22 +603,22 @@ namespace Nolics.ORMapper.Base
     }
     public class IntegerValueAttribute : FieldValueAttribute
     {
-        public static int ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToInt32(v); }
+        public static int ValueFromDS(object v) { return Convert.ToInt32(v); }
         public static object ValueToDS(int v) { return v; }
     }
     public class LongValueAttribute : FieldValueAttribute
     {
-        public static long ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToInt64(v); }
+        public static long ValueFromDS(object v) { return Convert.ToInt64(v); }
         public static object ValueToDS(long v) { return v; }
     }
     public class DoubleValueAttribute : FieldValueAttribute
     {
-        public static double ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToDouble(v); }
+        public static double ValueFromDS(object v) { return Convert.ToDouble(v); }
         public static object ValueToDS(double v) { return v; }
     }
     public class DateValueAttribute : FieldValueAttribute
     {
-        public static DateTime ValueFromDS(object v) { return v == null || v is DBNull ? default(DateTime) : Convert.ToDateTime(v); }
+        public static DateTime ValueFromDS(object v) { return Convert.ToDateTime(v); }
         public static object ValueToDS(DateTime v) { return v; }
     }
     public class BooleanValueAttribute : FieldValueAttribute
@@ -630,14 +626,14 @@ namespace Nolics.ORMapper.Base
         public bool AsInteger { get; set; }
         public bool Nullable { get; set; }
         public static bool ValueFromDS(object v) { return NullableValueFromDS(v) ?? false; }
-        public static bool? NullableValueFromDS(object v) { return v == null || v is DBNull ? (bool?)null : Convert.ToBoolean(v); }
+        public static bool? NullableValueFromDS(object v) { return v == null ? (bool?)null : Convert.ToBoolean(v); }
         public static object SaveAsBool(bool? v) { return v; }
         public static object SaveAsInt32(bool v) { return v ? 1 : 0; }
     }
     public class BinaryValueAttribute : FieldValueAttribute { }
     public class EnumValueAttribute : FieldValueAttribute
     {
-        public static int ValueFromDS(object v) { return v == null || v is DBNull ? 0 : Convert.ToInt32(v); }
+        public static int ValueFromDS(object v) { return Convert.ToInt32(v); }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -714,9 +710,7 @@ namespace Nolics.ORMapper.DataProviders
 
         protected SQLDataProvider(string connectionName)
         {
-            ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings[connectionName];
-            if (cs == null) throw new ConfigurationErrorsException("No connection string named '" + connectionName + "'.");
-            connectionString = cs.ConnectionString;
+            connectionString = ConfigurationManager.ConnectionStrings[connectionName].ConnectionString;
         }
 
         internal MySqlConnection Open()
@@ -743,7 +737,7 @@ namespace Nolics.ORMapper.DataProviders
                     HashSet<string> cols = Names(con, "SELECT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @p0", ci.TableName);
                     if (cols.Count == 0)
                         Exec(con, "CREATE TABLE " + table + " (" + string.Join(", ", ci.Columns.Select(Definition))
-                            + (ci.Keys.Count > 0 ? ", PRIMARY KEY (" + string.Join(", ", ci.Keys.Select(k => OdbClassInfo.Quote(k.Field))) + ")" : "") + ") CHARACTER SET utf8mb4");
+                            + ", PRIMARY KEY (" + string.Join(", ", ci.Keys.Select(k => OdbClassInfo.Quote(k.Field))) + ")) CHARACTER SET utf8mb4");
                     else
                         foreach (ColumnInfo c in ci.Columns.Where(c => !cols.Contains(c.Field)))
                             Exec(con, "ALTER TABLE " + table + " ADD " + Definition(c));

@@ -86,8 +86,7 @@ namespace Nolics.ORMapper.Base
 
         public void Sort(string property, ListSortDirection direction)
         {
-            ColumnInfo c = OdbClassInfo.Get(typeof(T)) == null ? null : OdbClassInfo.Get(typeof(T)).Column(property);
-            PropertyInfo pi = c != null ? c.Property : typeof(T).GetProperty(property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
+            PropertyInfo pi = typeof(T).GetProperty(property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
             Sort((a, b) => Comparer.Default.Compare(pi.GetValue(a, null), pi.GetValue(b, null)), direction);
         }
 
@@ -102,17 +101,15 @@ namespace Nolics.ORMapper.Base
     {
         protected virtual void nn_SaveQueryData(OdbQuerySerialization serInfo) { }
 
-        // One column per parameter, named by the field name the query saves it under, then $orderBy.
+        // One column per parameter, named by the field name the query saves it under.
         internal override DataRow QueryData(OdbQueryInfo qi)
         {
             OdbQuerySerialization ser = new OdbQuerySerialization();
             nn_SaveQueryData(ser);
             DataTable t = new DataTable();
             foreach (string name in ser.Values.Keys) t.Columns.Add(name, typeof(object));
-            t.Columns.Add("$orderBy", typeof(string));
             DataRow row = t.NewRow();
             foreach (KeyValuePair<string, object> v in ser.Values) row[v.Key] = v.Value ?? DBNull.Value;
-            row["$orderBy"] = OrderBy ?? "";
             t.Rows.Add(row);
             return row;
         }
@@ -171,7 +168,6 @@ namespace Nolics.ORMapper.Base.OdbClassManager
             {
                 QueryConditionAttribute qc = (QueryConditionAttribute)Attribute.GetCustomAttribute(p, typeof(QueryConditionAttribute));
                 if (qc == null) continue;
-                if (qc.ConditionField == null) qc.ConditionField = p.Name;
                 Conditions.Add(new QueryConditionInfo { Condition = qc, Field = FieldValueAttribute.Of(p) });
             }
         }

@@ -1,5 +1,6 @@
 // Stand-in for the CMS host's data-access library (namespaces Telerik.DataAccess and
-// Telerik.DataAccess.CustomTypes): wires a content provider to the object mapper, kept plain.
+// Telerik.DataAccess.CustomTypes): wires a content provider to the object mapper, and holds the schema
+// upgrade exception and the UTC date column attribute, kept plain.
 using System;
 using System.Configuration;
 using System.Configuration.Provider;

@@ -1,6 +1,7 @@
 // Stand-in for the CMS host's content engine (namespace Telerik.Cms.Engine and its Configuration,
-// SpamProtector, Streaming and Caching namespaces): the provider base, the provider registry, the
-// contracts of content items, kept plain.
+// SpamProtector, Streaming and Caching namespaces): the provider base and registry, the contracts of
+// content items, meta keys and listing filters, the item URL rewriter, the streaming settings and stream
+// bases, and the spam-report service (it accepts every submission), kept plain.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -170,12 +171,7 @@ namespace Telerik.Cms.Engine
     public class CommentExecutedEventArgs : Telerik.ExecutedEventArgs
     {
         public CommentExecutedEventArgs(string commandName, Guid itemId, Guid contentId, Type itemType, IComment comment)
-            : base(commandName, itemId, itemType, comment)
-        {
-            ContentId = contentId;
-        }
-
-        public Guid ContentId { get; private set; }
+            : base(commandName, itemId, itemType, comment) { }
     }
 
     public class ContentTypeDescriptionProvider : TypeDescriptionProvider { }
@@ -211,16 +207,13 @@ namespace Telerik.Cms.Engine
         /// <summary>The item's URL, or null when the provider or the item is not found.</summary>
         public static string ResolveItemUrl(string providerName, Guid itemId)
         {
-            ContentProviderBase provider = Providers[providerName];
-            IContent item = provider == null ? null : provider.GetContent(itemId);
-            return item == null ? null : item.UrlWithExtension;
+            return Providers[providerName]?.GetContent(itemId)?.UrlWithExtension;
         }
 
         /// <summary>The item in the current culture, or null.</summary>
         public IContent GetContentWithLanguage(Guid id)
         {
-            ContentProviderBase provider = Providers[providerName];
-            return provider == null ? null : provider.GetContentWithCurrentlLanguage(id);
+            return Providers[providerName]?.GetContentWithCurrentlLanguage(id);
         }
 
         // A dictionary whose indexer gives null for an unknown name.

@@ -1,4 +1,4 @@
-// Stand-in for the CMS host's framework libraries (namespaces Telerik, Telerik.Caching, Telerik.Security,
+// Stand-in for the CMS host's framework libraries (namespaces Telerik, Telerik.Caching, Telerik.Security[.Permissions],
 // Telerik.Localization, Telerik.Versioning, Telerik.Framework): only what the content provider calls, kept plain.
 using System;
 using System.Collections;
@@ -11,36 +11,26 @@ using System.Web.Caching;
 
 namespace Telerik
 {
-    /// <summary>Raised before a provider command; setting Cancel stops it.</summary>
+    /// <summary>Raised before a provider command; setting Cancel stops it. Of its data only the command name is kept.</summary>
     public class ExecutingEventArgs : CancelEventArgs
     {
         public ExecutingEventArgs(string commandName, object dataItem)
         {
             CommandName = commandName;
-            DataItem = dataItem;
         }
 
         public string CommandName { get; private set; }
-        public object DataItem { get; private set; }
     }
 
-    /// <summary>Raised after a provider command.</summary>
+    /// <summary>Raised after a provider command. Of its data only the command name is kept.</summary>
     public class ExecutedEventArgs : EventArgs
     {
-        public ExecutedEventArgs(string commandName, Guid itemId, Type itemType) : this(commandName, itemId, itemType, null) { }
-
-        public ExecutedEventArgs(string commandName, Guid itemId, Type itemType, object dataItem)
+        public ExecutedEventArgs(string commandName, Guid itemId, Type itemType, object dataItem = null)
         {
             CommandName = commandName;
-            ItemId = itemId;
-            ItemType = itemType;
-            DataItem = dataItem;
         }
 
         public string CommandName { get; private set; }
-        public Guid ItemId { get; private set; }
-        public Type ItemType { get; private set; }
-        public object DataItem { get; private set; }
     }
 
     public interface IEventExecute
@@ -84,8 +74,7 @@ namespace Telerik.Security
         /// <summary>The name of the current thread's user; empty when there is none.</summary>
         public static string GetCurrentUserName()
         {
-            var principal = Thread.CurrentPrincipal;
-            return principal == null || principal.Identity == null ? string.Empty : principal.Identity.Name ?? string.Empty;
+            return Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty;
         }
 
         /// <summary>No role has unrestricted rights here.</summary>
