@@ -231,6 +231,9 @@ namespace Telerik.Cms.Engine.Data
 	                md.CntPrntID = ContentBase.ParentID;
 	                md.Key = metaInfo.Key;
 	                md.ValueType = metaInfo.ValueType;
+	                // The value is set before the row joins the transaction, so a value of the
+	                // wrong type leaves no new row behind.
+	                md.Value = value;
 	                tran.Create(md, ((IOdbView)this).Provider);
 	                // A new row is added to the cached dictionary at once, so GetMetaData returns
 	                // the value before the commit.
@@ -239,9 +242,8 @@ namespace Telerik.Cms.Engine.Data
 	            else
 	            {
 	                tran.Join(md);
+	                md.Value = value;
 	            }
-
-	            md.Value = value;
 	        }
         #endregion
 

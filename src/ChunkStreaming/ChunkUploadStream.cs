@@ -136,7 +136,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
 
             // The first write creates chunk 0. Its buffer is sized to the smaller of count and
             // chunkSize; for example, a first write of 100 bytes with a chunk size of 1000 gives a
-            // 100-byte chunk.
+            // 100-byte buffer, which later writes grow.
             if (this.chunkInfo.NumberOfChunks == 0)
             {
                 this.currentChunk = provider.CreateChunkData(chunkInfo.ContentID, 0);
@@ -154,9 +154,16 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
 
             while (count > 0)
             {
-                // A chunk is full once BytesUsed reaches the length of its buffer, not necessarily
-                // chunkSize, so small writes can produce short chunks.
                 availableByteCount = ((int)currentChunk.Data.Length) - ((int)currentChunk.BytesUsed);
+                // A short buffer is grown (up to chunkSize) before a new chunk is begun, so every
+                // chunk but the last holds chunkSize bytes whatever the sizes of the writes.
+                if (availableByteCount == 0 && currentChunk.Data.Length < this.chunkSize)
+                {
+                    byte[] data = currentChunk.Data;
+                    Array.Resize(ref data, (int)Math.Min(this.chunkSize, currentChunk.BytesUsed + count));
+                    currentChunk.Data = data;
+                    availableByteCount = data.Length - (int)currentChunk.BytesUsed;
+                }
                 if (availableByteCount > 0)
                 {
                     // if there is room left in the current chunk, copy into it

@@ -2442,7 +2442,15 @@ namespace Telerik.Cms.Engine.Data.Providers
                         }
                     }
 
-                    query.LoadAll();
+                    // from = 0 and max = 0 load every comment; otherwise rows start to start + max.
+                    if (maximumRows == 0 && startRowIndex == 0)
+                    {
+                        query.LoadAll();
+                    }
+                    else
+                    {
+                        query.Load(startRowIndex + maximumRows, startRowIndex);
+                    }
 
                     if (filter != null)
                     {

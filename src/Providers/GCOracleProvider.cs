@@ -248,6 +248,12 @@ namespace Telerik.Cms.Engine.Data.Providers
             if (!string.IsNullOrEmpty(sortField))
                 if (!isFilterSort || keyFields <= 1)
                 {
+                    // An open OR group is closed first, so the sort key holds for every row.
+                    if (!whereWithoutEnding)
+                    {
+                        EmitText(" )");
+                        whereWithoutEnding = true;
+                    }
                     EmitText(" AND T");
                     EmitText(sortIndex.ToString());
                     EmitText(".\"KEYVALUE\"" + " = '");

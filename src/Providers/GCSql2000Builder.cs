@@ -233,6 +233,12 @@ namespace Telerik.Cms.Engine.Data.Providers
             {
                 if (!isFilterSort || keyFields <= 1)
                 {
+                    // An open OR group is closed first, so the sort key holds for every row.
+                    if (!useSimpleClosingBraces)
+                    {
+                        EmitText(" )");
+                        useSimpleClosingBraces = true;
+                    }
                     EmitText(" AND T");
                     EmitText(sortIndex.ToString());
                     EmitText(".[KeyValue] = '");

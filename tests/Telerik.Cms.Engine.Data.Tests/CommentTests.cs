@@ -146,6 +146,16 @@ namespace Telerik.Cms.Engine.Data.Tests
         }
 
         [Fact]
+        public void A_filtered_listing_is_paged_on_a_provider_with_dynamic_fields()
+        {
+            IContent content = Content(provider, "News");
+            foreach (string author in new[] { "a", "b", "c" }) Comment(provider, content, author, ip: "10.0.0.7");
+            Comment(provider, content, "d", ip: "192.168.0.1");
+
+            Assert.Equal("b,c", Authors(provider.GetComments("Author ASC", 1, 2, "IpAddress:10.0.0."), false));
+        }
+
+        [Fact]
         public void The_filter_expression_is_combined_and_paged_in_memory_on_a_provider_without_dynamic_fields()
         {
             DefaultProvider plain = Start("CommentPlain", "CmsDatabasePlain");

@@ -229,6 +229,16 @@ namespace Telerik.Cms.Engine.Data.Tests
         }
 
         [Fact]
+        public void A_value_of_the_wrong_type_for_a_key_without_a_value_leaves_no_row()
+        {
+            IContent c = provider.GetContent(SaveText("Hello").ID);
+            Assert.Throws<InvalidCastException>(() => c.SetMetaData("Year", "2009"));
+            Assert.Null(c.GetMetaData("Year"));
+            provider.SaveContent(c, false);
+            Assert.Equal(0L, TestDatabase.Scalar("SELECT COUNT(*) FROM sf_GCMetaData WHERE ContentID = @id AND KeyValue = 'Year'", new MySqlParameter("@id", c.ID.ToString())));
+        }
+
+        [Fact]
         public void Saving_and_deleting_raise_Executing_and_Executed_with_the_command_names()
         {
             List<string> events = new List<string>();

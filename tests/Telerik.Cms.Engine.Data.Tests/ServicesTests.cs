@@ -101,7 +101,28 @@ namespace Telerik.Cms.Engine.Data.Tests
                 provider.SaveComment(comment);
             }
             Assert.Equal("ann,al", Authors(provider.GetComments("Author DESC", 0, 0, "Author:a;GroupID:" + parentA)));
+            Assert.Equal("al", Authors(provider.GetComments("Author DESC", 1, 1, "Author:a;GroupID:" + parentA)));
             Assert.Equal("bob,ann", Authors(provider.GetComments("Author DESC", 1, 2)));
+        }
+
+        // Any filters on one key with a sort on another: the sort key's condition holds outside the OR group.
+        [Theory]
+        [InlineData("CmsDatabase2000")]
+        [InlineData("CmsDatabaseOracle")]
+        public void Any_filters_with_a_sort_on_another_key_list_each_item_once(string connectionName)
+        {
+            var provider = Start("ServicesAny", connectionName);
+            provider.MetaKeys["Year"] = new MetaInfo("Year", MetaValueTypes.Integer);
+            foreach (var pair in new[] { Tuple.Create("Apple pie", 2004), Tuple.Create("Bean cake", 2001), Tuple.Create("Corn bread", 2003), Tuple.Create("Duck pie", 2002) })
+            {
+                IContent item = provider.CreateContent("text/html");
+                item.SetMetaData("Title", pair.Item1);
+                item.SetMetaData("Year", pair.Item2);
+                provider.SaveContent(item, true);
+            }
+            var any = new[] { "pie", "cake" }.Select(t => new MetaSearchInfo(MetaValueTypes.ShortText, "Title", t, SearchCondition.Like) { JoinType = JoinType.Any }).ToArray();
+
+            Assert.Equal("Bean cake,Duck pie,Apple pie", Titles(provider.GetContent(0, 0, "Year ASC", null, null, null, any)));
         }
     }
 }

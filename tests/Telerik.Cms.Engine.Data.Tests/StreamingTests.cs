@@ -132,6 +132,34 @@ namespace Telerik.Cms.Engine.Data.Tests
         }
 
         [Fact]
+        public void Uneven_writes_fill_every_chunk_but_the_last_so_Position_and_Seek_are_right()
+        {
+            using (var host = new Host())
+            {
+                IContent content = host.NewContent();
+                using (Stream upload = ((IStreamingContentProvider)host.Chunks).GetUploadStream((IStreamableContent)content))
+                {
+                    upload.Write(Data, 0, 3);
+                    upload.Write(Data, 3, 6);
+                    upload.Write(Data, 9, 5);
+                }
+                host.Provider.SaveContent(content, true);
+                Assert.Equal("4,4,4,2", Rows("sf_ChunkData", content, "GROUP_CONCAT(BytesUsed ORDER BY Ordinal)"));
+
+                var loaded = (IStreamableContent)host.Provider.GetContent(content.ID);
+                using (Stream download = loaded.StreamingProvider.GetDownloadStream(loaded))
+                {
+                    var read = new byte[6];
+                    for (int n = 0; n < 6; n += download.Read(read, n, 6 - n)) { }
+                    Assert.Equal(6L, download.Position);
+                    Assert.Equal(10L, download.Seek(10, SeekOrigin.Begin));
+                    Assert.Equal(1, download.Read(read, 0, 1));
+                    Assert.Equal(11, read[0]);
+                }
+            }
+        }
+
+        [Fact]
         public void The_chunk_calls_of_the_host_create_find_save_and_delete_chunks()
         {
             using (var host = new Host())
