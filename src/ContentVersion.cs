@@ -182,10 +182,14 @@ namespace Telerik.Cms.Engine.Data
 	        public virtual void SetMetaData(string key, object value)
 	        {
 	            Transaction tran = ((IOdbClass)this).CurrentTransaction;
-	            // When this object is not in a transaction, a fresh one is used. Nothing here
-	            // commits it, so the caller must commit it for the change to be stored.
+	            // When this object is not in a transaction, a fresh one is used, and the item joins
+	            // it as well, so that SaveContent commits the change with the item.
 	            if (tran == null)
+	            {
 	                tran = new Transaction();
+	                tran.Join(contentBase);
+	                tran.Join(this);
+	            }
 	            // The key must be registered in the provider's MetaKeys. The lookup is done before
 	            // anything is written, so an unknown key writes nothing.
 	            var metaInfo = ContentProvider.MetaKeys[key];
@@ -1260,6 +1264,7 @@ namespace Telerik.Cms.Engine.Data
 			_fld__contentBase.Unresolve();
 			_fld__Text.Unresolve();
 			_fld__Binary.Unresolve();
+			_fld__Chunks.Unresolve();
 		}
 
 		protected virtual void nn_committed()

@@ -105,7 +105,7 @@ namespace Telerik.Cms.Engine.Data
     {
 
         public CommentEventExecuteControler(DefaultProvider provider, Comment comment)
-            : base(provider, comment, comment.ID, typeof(IContent), "Comment") 
+            : base(provider, comment, comment.ID, typeof(IComment), "Comment") 
         { 
             
         }

@@ -64,6 +64,9 @@ namespace Telerik.Cms.Engine.Data
                 // Reading Parent resolves the linked content version through the composite key
                 // Application, ParentID and Culture, so this getter needs all three to be set.
                 var url = Parent.ContentBase.Url;
+                // An address with no extension gets the thumbnail extension appended.
+                if (url.LastIndexOf('.') < 0)
+                    return url + ContentProvider.ThumbnailExtension;
                 var extension = url.Substring(url.LastIndexOf('.'));
                 // The thumbnail address is the parent's address with its last extension swapped
                 // for the provider's thumbnail extension. For example, "/docs/photo.jpg" gives

@@ -137,17 +137,22 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
                         throw new IOException("Position cannot be negative");
                     }
 
-                    // A position equal to Length is rejected, so seeking to end-of-stream throws
-                    // instead of leaving the stream at EOF.
-                    if (value >= this.Length)
+                    // A position equal to Length leaves the stream at end-of-stream.
+                    if (value > this.Length)
                     {
-                        throw new IOException("Position is greater or equal to the stream's length");
+                        throw new IOException("Position is greater than the stream's length");
                     }
 
                     long rem;
                     // Example: with a chunk size of 1000, value 2050 gives chunk 2 with a
                     // remainder of 50.
                     int chunkNo = (int)Math.DivRem(value, chunkSize, out rem);
+                    // The end of content whose last chunk is full is the end of that chunk.
+                    if (rem == 0 && chunkNo > 0 && value == this.Length)
+                    {
+                        chunkNo--;
+                        rem = chunkSize;
+                    }
 
                     // if the new position lies in another chunk, release the current one before fetching
                     if (currentChunk != null && currentChunk.Ordinal != chunkNo)
@@ -219,8 +224,8 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
             int availableByteCount;
             int read = 0;
             // The loop stops early and returns fewer bytes than requested at the end of the last
-            // chunk, or when the next chunk cannot be loaded.
-            while(count>0)
+            // chunk, or when a chunk cannot be loaded (empty content has none).
+            while(count>0 && currentChunk != null)
             {
                 // try to read from the current chunk
                 availableByteCount = ((int)currentChunk.BytesUsed) - ((int)currentChunkPosition);
@@ -284,9 +289,9 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
                     newPos = this.Position + offset;
                     break;
                 case SeekOrigin.End:
-                    // SeekOrigin.End subtracts the offset, so a positive offset moves back from
-                    // the end.
-                    newPos = Length - offset;
+                    // Offsets from the end are added to Length, so a negative offset moves back
+                    // from the end.
+                    newPos = Length + offset;
                     break;
                 default:
                     throw new NotImplementedException();

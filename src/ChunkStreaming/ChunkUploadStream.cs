@@ -22,6 +22,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
         private int lastSavedChunkOrdinal;
 
         private IStreamableContent content;
+        private bool disposed;
 
         /// <summary>
         /// Instantiates the instance and attaches it to a chunk info on the specified provider
@@ -58,9 +59,13 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
             }
 
             this.chunkSize = provider.ChunkSize;
-            // CreateChunkInfo returns null when a handler cancels it, which would make the
-            // following lines throw.
+            // CreateChunkInfo returns null when a handler cancels it; there is then nothing to
+            // upload to.
             this.chunkInfo = provider.CreateChunkInfo((IContent)cnt);
+            if (this.chunkInfo == null)
+            {
+                throw new OperationCanceledException("Creating the chunk info was cancelled");
+            }
 
             this.chunkInfo.TotalSize = 0;
             this.chunkInfo.NumberOfChunks = 0;
@@ -97,7 +102,7 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
 
         public override void Flush()
         {
-            throw new NotSupportedException();
+            // Chunks are saved as they fill and when the stream is closed; there is nothing to flush.
         }
 
         public override long Seek(long offset, SeekOrigin origin)
@@ -211,6 +216,13 @@ namespace Telerik.Cms.Engine.Data.ChunkStreaming
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
+
+            // Close followed by Dispose saves the chunks once.
+            if (disposed)
+            {
+                return;
+            }
+            disposed = true;
 
             // Marks the content as being served by this streaming provider.
             content.StreamingProviderName = "Nolics";

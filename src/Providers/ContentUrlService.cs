@@ -19,13 +19,14 @@ namespace Telerik.Cms.Engine.Data.Providers
             // text is returned unchanged.
             if (url.StartsWith("["))
             {
-                // A "[" with no "]" makes IndexOf return -1, and Substring then throws. An ID that
-                // is not a GUID also throws.
+                // A "[" with no "]", or an ID that is not a GUID, is not such a link.
                 int closeBracai = url.IndexOf("]");
+                if (closeBracai < 0)
+                    return url.ToString();
                 string provider = url.Substring(1, closeBracai - 1);
                 string id = url.Substring(closeBracai + 1);
-                Guid cntId = new Guid(id);
-                if (ContentManager.Providers.ContainsKey(provider))
+                Guid cntId;
+                if (Guid.TryParse(id, out cntId) && ContentManager.Providers.ContainsKey(provider))
                 {
                     ContentProviderBase prov = ContentManager.Providers[provider];
                     IContent cnt = prov.GetContent(cntId);

@@ -1776,22 +1776,31 @@ namespace Telerik.Cms.Engine.Data.Providers
                 return counter;
             }
 
-            // With zero or one filter, the count is the number of meta-data rows the single query
-            // returns.
+            // With zero or one filter, the count is the number of content items among the meta-data
+            // rows the single query returns; with no filter an item has a row for each of its keys.
             IMetaSearchInfo info = filter != null && filter.Length > 0 ? filter[0] : null;
             {
                 {
                     MetaDataQuery query = LoadQuery(false, 0, 0, string.Empty, status, parentIDs, info != null ? new IMetaSearchInfo[] { info } : null);
+                    Hashtable contentIds = new Hashtable();
+                    query.ForEach(delegate(MetaData md)
+                    {
+                        contentIds[md.ContentID] = null;
+                    });
 
-                    return query.Count;
+                    return contentIds.Count;
                 }
             }
         }
 
         private int SelectCountSlow(ContentStatus? status, Guid[] parentIDs, Guid tagId, IMetaSearchInfo[] filter)
         {
-            // The tag is loaded by ID before any filtering; an unknown tag ID leaves it null.
+            // The tag is loaded by ID before any filtering; an unknown tag ID has no content to count.
             Tag tag = (Tag)GetTag(tagId);
+            if (tag == null)
+            {
+                return 0;
+            }
 
             if (filter != null && filter.Length > 1)
             {
@@ -1805,9 +1814,9 @@ namespace Telerik.Cms.Engine.Data.Providers
                     MetaDataQuery query = LoadQuery(false, 0, 0, string.Empty, status, parentIDs, new IMetaSearchInfo[] { filter[i] });
                     query.ForEach(delegate(MetaData md)
                     {
-                        foreach (IContent content in tag.TaggedContent)
+                        foreach (TaggedContent content in tag.TaggedContent)
                         {
-                            if (content.ID == md.ContentID)
+                            if (content.ContentID == md.ContentID)
                             {
                                 collection.Add(md.ContentID, null);
                                 break;
@@ -1849,20 +1858,21 @@ namespace Telerik.Cms.Engine.Data.Providers
             IMetaSearchInfo info = filter != null && filter.Length > 0 ? filter[0] : null;
             {
                 {
-                    int taggedContentCount = 0;
+                    // Each tagged content item is counted once, whatever number of its rows match.
+                    Hashtable taggedContent = new Hashtable();
                     MetaDataQuery query = LoadQuery(false, 0, 0, string.Empty, status, parentIDs, info != null ? new IMetaSearchInfo[] { info } : null);
                     query.ForEach(delegate(MetaData md)
                     {
-                        foreach (IContent content in tag.TaggedContent)
+                        foreach (TaggedContent content in tag.TaggedContent)
                         {
-                            if (content.ID == md.ContentID)
+                            if (content.ContentID == md.ContentID)
                             {
-                                taggedContentCount++;
+                                taggedContent[md.ContentID] = null;
                                 break;
                             }
                         }
                     });
-                    return taggedContentCount;
+                    return taggedContent.Count;
                 }
             }
         }
@@ -4056,27 +4066,29 @@ namespace Telerik.Cms.Engine.Data.Providers
                                             // whose parent is the default, are skipped; the
                                             // neutral copy above covers them.
                                             command.CommandText = "select t1.ContentID, t1.KeyValue from sf_CmsContentMetaData t1 where t1.KeyValue like '%:%' order by t1.ContentID";
-                                            IDataReader reader2 = command.ExecuteReader();
-                                            while (reader2.Read())
+                                            using (IDataReader reader2 = command.ExecuteReader())
                                             {
-
-                                                string[] values = reader2.GetString(1).Split(':');
-                                                // Keys with more than one colon, or none, are
-                                                // ignored here.
-                                                if (values.Length == 2)
+                                                while (reader2.Read())
                                                 {
-                                                    CultureInfo cult = CultureInfo.GetCultureInfo(values[1]);
-                                                    if (cult != null && !cult.Equals(Telerik.Localization.LocalizationManager.DefaultCulture))
+
+                                                    string[] values = reader2.GetString(1).Split(':');
+                                                    // Keys with more than one colon, or none, are
+                                                    // ignored here.
+                                                    if (values.Length == 2)
                                                     {
-                                                        if (cult.Parent == null || cult.Parent == CultureInfo.InvariantCulture || !cult.Parent.Equals(Telerik.Localization.LocalizationManager.DefaultCulture))
+                                                        CultureInfo cult = CultureInfo.GetCultureInfo(values[1]);
+                                                        if (cult != null && !cult.Equals(Telerik.Localization.LocalizationManager.DefaultCulture))
                                                         {
-                                                            list.Add(new TextContItem(reader2.GetGuid(0), cult.LCID, values[0]));
+                                                            if (cult.Parent == null || cult.Parent == CultureInfo.InvariantCulture || !cult.Parent.Equals(Telerik.Localization.LocalizationManager.DefaultCulture))
+                                                            {
+                                                                list.Add(new TextContItem(reader2.GetGuid(0), cult.LCID, values[0]));
+                                                            }
                                                         }
                                                     }
                                                 }
-                                            }
 
-                                            reader2.Close();
+                                                reader2.Close();
+                                            }
 
                                             foreach (TextContItem item in list)
                                             {

@@ -126,6 +126,8 @@ namespace Telerik.Cms.Engine.Data.Providers
             SetSorting(conditions, queryData);
             NewStatement();
             _tempQueryData = queryData;
+            // Aliases are numbered from T1 for each query, also on a reused builder.
+            keyCount = 1;
             EmitGCSelect(context, conditions, maxRows, groupName);
 
             keyCount = 1;
@@ -215,25 +217,17 @@ namespace Telerik.Cms.Engine.Data.Providers
                     {
                         EmitCondition(qci.Condition, qci.Field, context.QueryInfo, queryData, i + 1);
                     }
-                    else if (value is String && value.ToString().Trim('\'').IndexOf('\'') < 0)
+                    // Only an Equal condition holds an IN list; any other compares its value as it is.
+                    else if (value is String && value.ToString().Trim('\'').IndexOf('\'') < 0 || qci.Condition.Condition != QueryCondition.Equal)
                     {
                         EmitCondition(qci.Condition, qci.Field, context.QueryInfo, queryData, i + 1);
                     }
                     else
                     {
-                        string fVals = "N" + value.ToString();
-                        if (value.ToString().IndexOf(',') > -1)
-                        {
-                            fVals = string.Empty;
-                            string[] data = value.ToString().Split(',');
-                            foreach (string str in data)
-                                fVals += "N" + str + ",";
-                            fVals = fVals.Remove(fVals.LastIndexOf(','));
-                        }
                         OdbClassInfo dbci = qci.Condition.TargetClass(context.QueryInfo.ClassInfo);
                         FieldValueAttribute fieldAttrib = qci.Condition.ConditionFieldInfo(context.QueryInfo.ClassInfo);
                         EmitTableName(dbci.DeclaringClass(fieldAttrib));
-                        EmitText(".\"" + fieldName.ToUpper() + "\" IN (" + fVals + ") ");
+                        EmitText(".\"" + fieldName.ToUpper() + "\" IN (" + NolicsProvidersHelper.AddInParameters(CurrentCommand, value, ":") + ") ");
                     }
 
                 }
@@ -254,7 +248,9 @@ namespace Telerik.Cms.Engine.Data.Providers
                         EmitText(" )");
                         whereWithoutEnding = true;
                     }
-                    EmitText(" AND T");
+                    // With no condition before it, the sort key opens the WHERE clause.
+                    EmitText(where ? " AND T" : " WHERE ( ( T");
+                    where = true;
                     EmitText(sortIndex.ToString());
                     EmitText(".\"KEYVALUE\"" + " = '");
                     EmitText(sortField);
@@ -323,6 +319,8 @@ namespace Telerik.Cms.Engine.Data.Providers
             SetSorting(conditions, queryData);
             NewStatement();
             _tempQueryData = queryData;
+            // Aliases are numbered from T1 for each query, also on a reused builder.
+            keyCount = 1;
             EmitGCSelect(context, conditions, maxRows, groupName);
 
             keyCount = 1;
@@ -409,7 +407,7 @@ namespace Telerik.Cms.Engine.Data.Providers
                         OdbClassInfo dbci = qci.Condition.TargetClass(context.QueryInfo.ClassInfo);
                         FieldValueAttribute fieldAttrib = qci.Condition.ConditionFieldInfo(context.QueryInfo.ClassInfo);
                         EmitTableName(dbci.DeclaringClass(fieldAttrib));
-                        EmitText(".\"CNTPRNTID\" IN (" + value + ") ");
+                        EmitText(".\"CNTPRNTID\" IN (" + NolicsProvidersHelper.AddInParameters(CurrentCommand, value, ":") + ") ");
                     }
 
                 }
@@ -424,7 +422,9 @@ namespace Telerik.Cms.Engine.Data.Providers
             if (!string.IsNullOrEmpty(sortField))
                 if (!isFilterSort || keyFields <= 1)
                 {
-                    EmitText(" AND T");
+                    // With no condition before it, the sort key opens the WHERE clause.
+                    EmitText(where ? " AND T" : " WHERE ( ( T");
+                    where = true;
                     EmitText(sortIndex.ToString());
                     EmitText(".\"KEYVALUE\"" + " = '");
                     EmitText(sortField);
@@ -642,6 +642,9 @@ namespace Telerik.Cms.Engine.Data.Providers
 
         void SetSorting(List<QueryConditionInfo> conditions, DataRow queryData)
         {
+            // A reused builder starts each query with no sort.
+            sortField = sortCol = sortDir = string.Empty;
+            isFilterSort = false;
             string orderBy = (string)queryData["$orderBy"];
             if (!string.IsNullOrEmpty(orderBy))
             {

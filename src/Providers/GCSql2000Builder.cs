@@ -83,6 +83,8 @@ namespace Telerik.Cms.Engine.Data.Providers
 
             NewStatement();
             _tempQueryData = queryData;
+            // Aliases are numbered from T1 for each query, also on a reused builder.
+            keyCount = 1;
             EmitGCSelect(context, conditions, maxRows, groupName);
             keyCount = 1;
             bool firstKey = true;
@@ -190,37 +192,20 @@ namespace Telerik.Cms.Engine.Data.Providers
                     {
                         EmitCondition(info.Condition, info.Field, context.QueryInfo, queryData, j + 1);
                     }
+                    // Only an Equal condition holds an IN list; any other compares its value as it is.
                     else if (valObj is string
-                        && valObj.ToString().Trim(new char[] { '\'' }).IndexOf('\'') < 0)
+                        && valObj.ToString().Trim(new char[] { '\'' }).IndexOf('\'') < 0
+                        || info.Condition.Condition != QueryCondition.Equal)
                     {
                         EmitCondition(info.Condition, info.Field, context.QueryInfo, queryData, j + 1);
                     }
                     else
                     {
-                        string valStr = valObj.ToString();
-                        valStr = NolicsProvidersHelper.singleQuotesRegex.Replace(valStr, new MatchEvaluator(NolicsProvidersHelper.ReplaceSingleQuotes));
-                        valStr = valStr.Trim(new char[] { '\'' });
-                        valStr = string.Format("'{0}'", valStr);
-                        valStr = "N" + valStr;
-                        if (valObj.ToString().IndexOf(',') > -1)
-                        {
-                            valStr = String.Empty;
-                            string[] valStrObj = valObj.ToString().Split(',');
-
-                            foreach (string valStrVal in valStrObj)
-                            {
-                                string itemStr = NolicsProvidersHelper.singleQuotesRegex.Replace(valStrVal, new MatchEvaluator(NolicsProvidersHelper.ReplaceSingleQuotes));
-                                itemStr = itemStr.Trim(new char[] { '\'' });
-                                valStr += "N'" + itemStr + "',";
-                            }
-                            valStr = valStr.Remove(valStr.LastIndexOf(','));
-                        }
-
                         OdbClassManager.OdbClassInfo targetClass = info.Condition.TargetClass(context.QueryInfo.ClassInfo);
                         FieldValueAttribute fieldInfo = info.Condition.ConditionFieldInfo(context.QueryInfo.ClassInfo);
 
                         EmitTableName(targetClass.DeclaringClass(fieldInfo));
-                        EmitText(".[" + fldName + "] IN (" + valStr + ") ");
+                        EmitText(".[" + fldName + "] IN (" + NolicsProvidersHelper.AddInParameters(CurrentCommand, valObj, "@") + ") ");
                     }
                 }
                 else
@@ -239,7 +224,9 @@ namespace Telerik.Cms.Engine.Data.Providers
                         EmitText(" )");
                         useSimpleClosingBraces = true;
                     }
-                    EmitText(" AND T");
+                    // With no condition before it, the sort key opens the WHERE clause.
+                    EmitText(hasWhere ? " AND T" : " WHERE ( ( T");
+                    hasWhere = true;
                     EmitText(sortIndex.ToString());
                     EmitText(".[KeyValue] = '");
                     EmitText(sortField);
@@ -310,6 +297,8 @@ namespace Telerik.Cms.Engine.Data.Providers
 
             NewStatement();
             _tempQueryData = queryData;
+            // Aliases are numbered from T1 for each query, also on a reused builder.
+            keyCount = 1;
             EmitGCSelect(context, conditions, maxRows, groupName);
             keyCount = 1;
             bool firstKey = true;
@@ -428,7 +417,9 @@ namespace Telerik.Cms.Engine.Data.Providers
             {
                 if (!isFilterSort || keyFields <= 1)
                 {
-                    EmitText(" AND T");
+                    // With no condition before it, the sort key opens the WHERE clause.
+                    EmitText(hasWhere ? " AND T" : " WHERE ( ( T");
+                    hasWhere = true;
                     EmitText(sortIndex.ToString());
                     EmitText(".[KeyValue] = '");
                     EmitText(sortField);
@@ -680,6 +671,9 @@ namespace Telerik.Cms.Engine.Data.Providers
 
         private void SetSorting(List<OdbClassManager.QueryConditionInfo> conditions, DataRow queryData)
         {
+            // A reused builder starts each query with no sort.
+            sortField = sortCol = sortDir = string.Empty;
+            isFilterSort = false;
             string sorting = (string)queryData["$orderBy"];
             if (!string.IsNullOrEmpty(sorting))
             {

@@ -94,6 +94,8 @@ namespace Telerik.Cms.Engine.Data.Providers
             NewStatement();
             _tempQueryData = queryData;
 
+            // Aliases are numbered from T1 for each query, also on a reused builder.
+            keyCount = 1;
             EmitGCSelect(context, conditions, maxRows, groupName);
 
             keyCount = 1;
@@ -217,33 +219,18 @@ namespace Telerik.Cms.Engine.Data.Providers
                     {
                         EmitCondition(cnd.Condition, cnd.Field, context.QueryInfo, queryData, (j + 1));
                     }
-                    else if (fieldValue is String && fieldValue.ToString().Trim('\'').IndexOf('\'') < 0)
+                    // Only an Equal condition holds an IN list; any other compares its value as it is.
+                    else if (fieldValue is String && fieldValue.ToString().Trim('\'').IndexOf('\'') < 0 || cnd.Condition.Condition != QueryCondition.Equal)
                     {
                         EmitCondition(cnd.Condition, cnd.Field, context.QueryInfo, queryData, (j + 1));
                     }
                     else
                     {
-                        string value = fieldValue.ToString();
-                        value = NolicsProvidersHelper.singleQuotesRegex.Replace(value, new MatchEvaluator(NolicsProvidersHelper.ReplaceSingleQuotes));
-                        value = value.Trim(new char[] { '\'' });
-                        value = string.Format("'{0}'", value);
-                        value = "N" + value;
-                        if (fieldValue.ToString().IndexOf(',') > -1) // Sometimes the "improved" Nolics adds a ',' to the value of this field, we have to remove it.
-                        {
-                            value = string.Empty;
-                            var strValues = fieldValue.ToString().Split(new char[] { ',' });
-                            foreach (var item in strValues)
-                            {
-                                string itemValue = NolicsProvidersHelper.singleQuotesRegex.Replace(item.Trim(), new MatchEvaluator(NolicsProvidersHelper.ReplaceSingleQuotes));
-                                value += "N'" + itemValue.Trim(new char[] { '\'' }) + "',";
-                            }
-                            value = value.Remove(value.LastIndexOf(','));
-                        }
                         var parentClass = cnd.Condition.TargetClass(context.QueryInfo.ClassInfo);
                         // searching for a field in the query's class
                         FieldValueAttribute conditionField = cnd.Condition.ConditionFieldInfo(context.QueryInfo.ClassInfo);
                         EmitTableName(parentClass.DeclaringClass(conditionField));
-                        EmitText(".[" + key + "] IN (" + value + ") ");
+                        EmitText(".[" + key + "] IN (" + NolicsProvidersHelper.AddInParameters(CurrentCommand, fieldValue, "@") + ") ");
                     }
                 }
                 else
@@ -263,7 +250,9 @@ namespace Telerik.Cms.Engine.Data.Providers
                         this.EmitText(" )");
                         rspClosed = true;
                     }
-                    this.EmitText(" AND T");
+                    // With no condition before it, the sort key opens the WHERE clause.
+                    this.EmitText(firstClosed ? " AND T" : " WHERE ( ( T");
+                    firstClosed = true;
                     this.EmitText(sortIndex.ToString());
                     this.EmitText(".[KeyValue] = '");
                     this.EmitText(sortField);
@@ -341,6 +330,8 @@ namespace Telerik.Cms.Engine.Data.Providers
             NewStatement();
             _tempQueryData = queryData;
 
+            // Aliases are numbered from T1 for each query, also on a reused builder.
+            keyCount = 1;
             EmitGCSelect(context, conditions, maxRows, groupName);
 
             keyCount = 1;
@@ -475,7 +466,9 @@ namespace Telerik.Cms.Engine.Data.Providers
             {
                 if (!isFilterSort || keyFields <= 1)
                 {
-                    this.EmitText(" AND T");
+                    // With no condition before it, the sort key opens the WHERE clause.
+                    this.EmitText(firstClosed ? " AND T" : " WHERE ( ( T");
+                    firstClosed = true;
                     this.EmitText(sortIndex.ToString());
                     this.EmitText(".[KeyValue] = '");
                     this.EmitText(sortField);
@@ -751,6 +744,9 @@ namespace Telerik.Cms.Engine.Data.Providers
 
         private void SetSorting(List<QueryConditionInfo> conditions, DataRow queryData)
         {
+            // A reused builder starts each query with no sort.
+            sortField = sortCol = sortDir = string.Empty;
+            isFilterSort = false;
             string orderBy = (string)queryData["$orderBy"];
             if (!string.IsNullOrEmpty(orderBy))
             {

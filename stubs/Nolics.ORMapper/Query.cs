@@ -118,7 +118,7 @@ namespace Nolics.ORMapper.Base
     [AttributeUsage(AttributeTargets.Property)]
     public class QueryConditionAttribute : Attribute
     {
-        internal readonly QueryCondition Condition;
+        public readonly QueryCondition Condition;
         public QueryConditionAttribute(QueryCondition condition) { Condition = condition; }
         /// <summary>The property path the condition is on, e.g. "ContentID" or "Parent.LangID".</summary>
         public string ConditionField { get; set; }

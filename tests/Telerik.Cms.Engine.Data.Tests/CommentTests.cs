@@ -168,6 +168,8 @@ namespace Telerik.Cms.Engine.Data.Tests
             Assert.Equal("bob,cid,dan", Authors(plain.GetComments("", 0, 0, "Text:great")));
             Assert.Equal("cid,dan", Authors(plain.GetComments("Author ASC", 0, 0, "Text:great;Author:d"), false));
             Assert.Equal("dan", Authors(plain.GetComments("Author ASC", 1, 1, "Text:great;Author:d"), false));
+            Comment(plain, Content(plain, "More news"), "eve");
+            Assert.Equal("ann,bob,cid,dan,eve", Authors(plain.GetComments("", 0, 0, "Parent:news")));
         }
 
         [Fact]

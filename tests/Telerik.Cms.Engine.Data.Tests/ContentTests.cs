@@ -239,6 +239,15 @@ namespace Telerik.Cms.Engine.Data.Tests
         }
 
         [Fact]
+        public void Meta_data_set_on_a_saved_item_in_no_transaction_is_stored_by_the_next_save()
+        {
+            IContent c = SaveText("Hello");
+            c.SetMetaData("Title", "Hello");
+            provider.SaveContent(c, false);
+            Assert.Equal("Hello", Other().GetContent(c.ID).GetMetaData("Title"));
+        }
+
+        [Fact]
         public void Saving_and_deleting_raise_Executing_and_Executed_with_the_command_names()
         {
             List<string> events = new List<string>();

@@ -164,6 +164,11 @@ namespace Telerik.Cms.Engine.Data.Tests
             Assert.Equal("gamma", Titles(provider.GetContent(1, 1, "Year ASC", "red", null, null, Filter("Year", 1985, SearchCondition.GreaterThan))));
             Assert.Equal(1, provider.ContentCount(ContentStatus.Draft, new[] { ParentA }, red, twoKeys));
             Assert.Equal(0, provider.ContentCount(ContentStatus.Published, null, red, twoKeys));
+
+            Add(provider, "'Tis salt, pepper", 2020, ContentStatus.Published, ParentC, null);
+            var quoted = new[] { Filter("Title", "alpha"), Filter("Title", "'Tis salt, pepper") };
+            Assert.Equal("alpha,'Tis salt, pepper", Titles(provider.GetContent(0, 0, "Year ASC", null, null, null, quoted)));
+            Assert.Equal("'Tis salt, pepper", Titles(provider.GetContent(0, 0, "Year ASC", null, null, null, Filter("Title", "'Tis", SearchCondition.Like))));
         }
 
         [Fact]

@@ -85,13 +85,16 @@ namespace Telerik.Cms.Engine.Data.Tests
             var provider = Start("ServicesGC", connectionName);
             Guid parentA = Guid.NewGuid(), parentB = Guid.NewGuid();
             IContent b = Add(provider, "beta", "a b", parentA), c = Add(provider, "gamma", "c", parentB), a = Add(provider, "alpha", "z", parentA);
-            Add(provider, "delta", "d", Guid.NewGuid());
-            var notDelta = new MetaSearchInfo(MetaValueTypes.ShortText, "Title", "delta", SearchCondition.NotEqual);
+            Add(provider, "'delta, d'", "d", Guid.NewGuid());
+            var notDelta = new MetaSearchInfo(MetaValueTypes.ShortText, "Title", "'delta, d'", SearchCondition.NotEqual);
+            var repeated = new[] { "gamma", "'delta, d'" }.Select(t => new MetaSearchInfo(MetaValueTypes.ShortText, "Title", t, SearchCondition.Equal)).ToArray();
 
             Assert.Equal("alpha,gamma,beta", Titles(provider.GetContent(0, 0, "", null, null, new[] { parentA, parentB })));
             Assert.Equal(3, provider.ContentCount(null, new[] { parentA, parentB }));
             Assert.Equal("gamma,beta,alpha", Titles(provider.GetContent(0, 0, "Title DESC", null, null, null, notDelta)));
             Assert.Equal("beta,gamma,alpha", Titles(provider.GetContent(0, 0, "Summary ASC", null, null, new[] { parentA, parentB })));
+            Assert.Equal("gamma,'delta, d'", Titles(provider.GetContent(0, 0, "Title DESC", null, null, null, repeated)));
+            Assert.Equal("'delta, d'", Titles(provider.GetContent(0, 0, "", null, null, null, new MetaSearchInfo(MetaValueTypes.ShortText, "Title", "'delta", SearchCondition.Like))));
 
             foreach (var pair in new[] { Tuple.Create("bob", a), Tuple.Create("ann", a), Tuple.Create("al", b), Tuple.Create("cal", c) })
             {

@@ -124,7 +124,7 @@ namespace Telerik.Cms.Engine.Data.Tests
                     Assert.Equal(9L, download.Seek(3, SeekOrigin.Current));
                     Assert.Equal(1, download.Read(read, 0, 1));
                     Assert.Equal(10, read[0]);
-                    Assert.Equal(11L, download.Seek(3, SeekOrigin.End));
+                    Assert.Equal(11L, download.Seek(-3, SeekOrigin.End));
                     Assert.Equal(3, download.Read(read, 0, 4));
                     Assert.Equal(new byte[] { 12, 13, 14 }, read.Take(3));
                 }
@@ -155,6 +155,31 @@ namespace Telerik.Cms.Engine.Data.Tests
                     Assert.Equal(10L, download.Seek(10, SeekOrigin.Begin));
                     Assert.Equal(1, download.Read(read, 0, 1));
                     Assert.Equal(11, read[0]);
+                }
+            }
+        }
+
+        // Through a BufferedStream, which flushes the upload as it closes; the end of a full last chunk, and of content with no chunk.
+        [Fact]
+        public void A_buffered_upload_is_stored_and_its_end_is_a_position_to_read_from()
+        {
+            using (var host = new Host())
+            {
+                foreach (int length in new[] { 8, 0 })
+                {
+                    IContent content = host.NewContent();
+                    using (var upload = new BufferedStream(((IStreamingContentProvider)host.Chunks).GetUploadStream((IStreamableContent)content)))
+                        upload.Write(Data, 0, length);
+                    host.Provider.SaveContent(content, true);
+
+                    var loaded = (IStreamableContent)host.Provider.GetContent(content.ID);
+                    using (Stream download = loaded.StreamingProvider.GetDownloadStream(loaded))
+                    {
+                        Assert.Equal((long)length, download.Length);
+                        download.Position = length;
+                        Assert.Equal((long)length, download.Position);
+                        Assert.Equal(0, download.Read(new byte[4], 0, 4));
+                    }
                 }
             }
         }
